@@ -1,0 +1,24 @@
+#region Includes
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using DeRail_2D.Debug;
+using DeRail_2D.Utils.Tools;
+using DeRail_2D.Utils.Geometry;
+using DeRail_2D.Utils.TileEngine;
+using DeRail_2D.Components.GameStates;
+using DeRail_2D.Components.Physics.Objects;
+using DeRail_2D.Utils.Geometry.Shapes3D;
+#endregion
+
+namespace DeRail_2D.Components.Physics
+{
+    /// <summary>
+    /// How physics treats an object: affected by gravity, moveable, or static.
+    /// </summary>
+    public enum PhysicsTypes
+    {
+        PHYSICS_GRAVITY = 0,
+        PHYSICS_MOVEABLE,
+        PHYSICS_STATIC,
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using DeRail_2D.Components.Objects;
+using DeRail_2D.Components.GameStates;
+
+namespace DeRail_2D.Components.Update
+{
+    /// <summary>
+    /// Updates every subscribed object, then lets the base class run its own update logic.
+    /// </summary>
+    public class BasicUpdateManager : UpdateManager
+    {
+        public BasicUpdateManager(DeRailGame game, string name)
+            : base(game, name)
+        { }
+
+        public BasicUpdateManager(DeRailGame game)
+            : base(game, "BasicUpdateManager")
+        { }
+
+        protected override void UpdateLogic(float deltaTime)
+        {
+            foreach (DeRailObject Object in Subscribers)
+            {
+                // A null subscriber is removed through the current state's object manager if a
+                // state is active, falling back to a direct unsubscribe when that manager does not
+                // hold it.
+                if (Object != null) Object.Update(deltaTime);
+                else
+                {
+                    if (GameState.AnyoneActive)
+                    {
+                        if (!GameState.Current.ObjectManager.UnsubscribeFromUpdate(Object)) Unsubscribe(Object);
+                    }
+                    else
+                    {
+                        Unsubscribe(Object);
+                    }
+                }
+            }
+            base.UpdateLogic(deltaTime);
+        }
+    }
+}

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DeRail_2D;
+using DeRail_2D.Components.GameStates;
+using DeRail_2D.Components.Objects;
+using DeRail_2D.Components.Physics;
+using DeRail_2D.Tools;
+using Microsoft.Xna.Framework;
+using Tilesets;
+
+namespace DALVEVIK
+{
+    /// <summary>
+    /// This Class takes a Map and looks through every one of it's
+    /// layers and extracts all the layers whose tileset isn't a regular Tileset.
+    /// </summary>
+    public class ObjectExtractor
+    {
+        /// <summary>
+        /// This function is for pulling out all the WorldObjects in a map.
+        /// </summary>
+        /// <param name="map">A reference to the Tilemap who's layers we want to extract.</param>
+        /// <param name="tilesets">A reference to a list of all Tilesets.</param>
+        /// <param name="WOT">A reference to all of our world object tilesets.</param>
+        /// <returns>A colletion of all the World Object Tileset Layers.</returns>
+        public static List<WOTileLayer> ExtractObjects(ref Tilemap map, ref List<Tileset> tilesets, ref List<WOTileset> WOT, ref int totalLoadAmount, ref int loadingProgress, ref string loadingStatus)
+        {
+            // World Object Tilelayer List
+            List<WOTileLayer> wotls = new List<WOTileLayer>();
+            // If there is no map
+            if (map == null)
+            {
+                return wotls;
+            }
+            // Main Try and Catch
+            try
+            {
+                // Reset before any layer is converted so world object numbering starts fresh for
+                // each map.
+                WorldObject.WOCount = 0;
+                List<TileLayer> tlayers = new List<TileLayer>();
+                // Each map layer counts one unit of load progress, advanced at the end of each
+                // pass below.
+                totalLoadAmount += map.NumLayers;
+
+                // My Wall Code is TERRIBLE!!!
+                bool found;
+                foreach (TileLayer l in map.TileLayers)
+                {
+                    found = false;
+                    // A layer whose tileset name matches no regular tileset is treated as a world
+                    // object layer.
+                    foreach (Tileset t in tilesets)
+                        if (t.Name.Equals(l.TilesetName))
+                        {
+                            found = true;
+                            break;
+                        }
+                    if(!found)
+                    {
+                        WOTileLayer wotl = new WOTileLayer(DeRailGame.Instance, l);
+                        wotl.AddToObjectManager(GameState.Current.ObjectManager, WOT, ref totalLoadAmount, ref loadingProgress, ref loadingStatus);
+                        wotls.Add(wotl);
+                        tlayers.Add(l);
+                    }
+                    loadingProgress++;
+                }
+                // Removed after the loop, because removing from TileLayers while enumerating it
+                // would throw.
+                foreach (TileLayer l in tlayers)
+                    map.TileLayers.Remove(l);
+                tlayers.Clear();
+
+            }
+            // Catch if there is an error.
+            catch (Exception e)
+            {
+                // Any failure while converting layers is swallowed; layers already converted stay
+                // in the result and wall trimming still runs.
+                e.Message.ToString();
+            }
+
+            // Only world objects that still collide on all four sides are candidates for inner
+            // edge trimming.
+            List<DeRailObject> l1 = GameState.Current.ObjectManager.Objects.Where(o => o is WorldObject && o.collisionTypes.Contains(CollisionTypes.Bottom) && o.collisionTypes.Contains(CollisionTypes.Top) && o.collisionTypes.Contains(CollisionTypes.Right) && o.collisionTypes.Contains(CollisionTypes.Left)).ToList();
+            totalLoadAmount += l1.Count;
+            foreach (DeRailObject current in l1)
+            {
+                // Neighbours are objects on the same row within one width, or the same column
+                // within one height; with 32-wide tiles, X 64 and 96 on one row are neighbours.
+                List<DeRailObject> l2 = l1.Where(w => Math.Abs(w.Position.X - current.Position.X) <= w.BoundingRectangle.Width && w.Position.Y == current.Position.Y || Math.Abs(w.Position.Y - current.Position.Y) <= w.BoundingRectangle.Height && w.Position.X == current.Position.X).ToList();
+                totalLoadAmount += l2.Count;
+                for(int i = 0; i < l2.Count; i++)
+                {
+                    loadingProgress++;
+                    if (l2[i] != current && l2[i] is WorldObject)
+                    {
+                        // X is compared first, so a neighbour offset on both axes only clears a
+                        // horizontal side.
+                        if (l2[i].Position.X > current.Position.X)
+                        {
+                            ((WorldObject)current).collisionTypes.Remove(CollisionTypes.Right);
+                        }
+                        else if (l2[i].Position.X < current.Position.X)
+                        {
+                            ((WorldObject)current).collisionTypes.Remove(CollisionTypes.Left);
+                        }
+                        else if (l2[i].Position.Y > current.Position.Y)
+                        {
+                            ((WorldObject)current).collisionTypes.Remove(CollisionTypes.Bottom);
+                        }
+                        else if (l2[i].Position.Y < current.Position.Y)
+                        {
+                            ((WorldObject)current).collisionTypes.Remove(CollisionTypes.Top);
+                        }
+                    }
+                }
+                l2.Clear();
+                l2 = null;
+                loadingProgress++;
+            }
+            l1.Clear();
+            l1 = null;
+            return wotls;
+    }
+
+        /// <summary>
+        /// This function is for creating all of the world objects.
+        /// </summary>
+        /// <param name="WOT">A reference to all of the World Object Tilesets.</param>
+        /// <param name="WOTLs">A reference to all of the World Object Tilelayers.</param>
+        public static void SpawnObjects(ref List <WOTileset> WOT, ref List<WOTileLayer> WOTLs, ref int totalLoadAmount, ref int loadingProgress, ref string loadingStatus)
+        {
+            // If there is nothing, return.
+            if (WOTLs == null)
+                return;
+            // Main Try and Catch
+            try
+            {
+                // Loop for each Tilelayer we have.
+                foreach (WOTileLayer tl in WOTLs)
+                {
+                    // Add the tilelayer's objects to the object manager.
+                    tl.AddToObjectManager(GameState.Current.ObjectManager, WOT, ref totalLoadAmount, ref loadingProgress, ref loadingStatus);
+                }
+            }
+            // Catch if there is an error.
+            catch (Exception e)
+            {
+                e.Message.ToString();
+            }
+        }
+    }
+}

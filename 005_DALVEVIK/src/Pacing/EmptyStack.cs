@@ -1,0 +1,7 @@
+namespace DALVEVIK.Pacing
+{
+    /// <summary>
+    /// Raised when the pacing cue stack runs out.
+    /// </summary>
+    public delegate void EmptyStack();
+}
