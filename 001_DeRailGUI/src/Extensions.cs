@@ -5,8 +5,6 @@ namespace DeRailGUI
 {
     public delegate void GUIDelegate(Controls.GUIControl control);
 
-    public delegate void GUIGUIDelegate(GUI gui);
-
     public static class Extensions
     {
         /// <summary>

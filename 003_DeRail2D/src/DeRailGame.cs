@@ -6,16 +6,11 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using DeRail_2D.Components;
-using DeRail_2D.Components.Input;
 using DeRail_2D.Components.GameStates;
 using DeRail_2D.Utils;
 using System.Collections.Generic;
-using DeRail_2D.Components.Graphics;
 using DeRail_2D.Components.Sound;
-using DeRail_2D.Components.Graphics.Cameras;
-using DeRail_2D.Components.Input.Device;
 using DeRail_2D.Utils.Collections;
-using DeRail_2D.Components.Graphics.Shaders;
 using DeRail_2D.Components.Threading;
 
 namespace DeRail_2D

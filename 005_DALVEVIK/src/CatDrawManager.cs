@@ -3,7 +3,6 @@ using DeRail_2D.Components.Draw;
 using Microsoft.Xna.Framework.Graphics;
 using DeRail_2D.Components.Objects;
 using DeRail_2D.Components.GameStates;
-using DeRail_2D.Net;
 using Microsoft.Xna.Framework;
 using Tilesets;
 using DALVEVIK.Pacing;

@@ -23,8 +23,6 @@ using DALVEVIK.ParticleSystems;
 using DALVEVIK.Settings;
 using DALVEVIK.StageElements;
 using DALVEVIK.GameStates;
-using DALVEVIK.Objects.Bullets;
-using DALVEVIK.GUIs;
 
 namespace DALVEVIK
 {

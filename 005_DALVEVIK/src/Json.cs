@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DeRail_2D;
 using DeRail_2D.Components.Physics;
-using DeRail_2D.ObjectSaveLoad;
 using Microsoft.Xna.Framework;
 using Tilesets;
 

@@ -5,7 +5,6 @@ using DeRail_2D;
 using DeRail_2D.Components.GameStates;
 using DeRail_2D.Components.Objects;
 using DeRail_2D.Components.Physics;
-using DeRail_2D.Tools;
 using Microsoft.Xna.Framework;
 using Tilesets;
 

@@ -2,7 +2,6 @@ using DeRail_2D.Components.GameStates;
 using DeRail_2D;
 using Microsoft.Xna.Framework.Input;
 using Sprites;
-using DeRail_2D.Components.InputHandling;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using DeRail_2D.Components.Sound;

@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
+using Sprites;
 using Sprites.Objects;
 using DeRailInput;
 using DeRail_2D.Components.GameStates;

@@ -13,8 +13,6 @@ using DeRailInput;
 using DALVEVIK.StageElements;
 using DALVEVIK.Weapons;
 using DALVEVIK.Settings;
-using DALVEVIK.ResolutionIndependence;
-using DALVEVIK.GUI;
 using DeRail_2D.Utils.Settings;
 using DALVEVIK.ParticleSystems;
 using DeRail_2D.Components.Sound;
@@ -126,6 +124,7 @@ namespace DALVEVIK.Objects
             this.freezeTime = par.freezingTime;
         }
         bool notCollide = false;
+        private float vely;
         void _collitionBox_justCollided(SAPRectangle collider, Vector2 movement, Vector2 othersmov)
         {
             // Default for every contact is to keep the cat's own speed; only world and breakable

@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework.Graphics;
-using DeRail_2D.Components.Sprites;
 using DeRail_2D.Components.GameStates;
 using DALVEVIK.Interfaces;
 

@@ -1,6 +1,5 @@
 using System;
 using DeRail_2D;
-using DeRail_2D.Components.Graphics.SkinnedModel;
 using DeRail_2D.Components.Sound;
 using Microsoft.Xna.Framework.Audio;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DeRail_2D;
-using DeRail_2D.Components.Graphics.SkinnedModel;
 using DALVEVIK.StageElements;
 
 namespace DALVEVIK.Pacing

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework.Graphics;
-using DALVEVIK.Components;
 using Microsoft.Xna.Framework;
 using DeRail_2D;
 using DALVEVIK.Interfaces;

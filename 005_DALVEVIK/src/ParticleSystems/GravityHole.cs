@@ -1,8 +1,6 @@
 using DeRail_2D;
-using DeRail_2D.Components.Generic;
 using DeRail_2D.Components.Objects.Particles.PointSpriteParticles;
 using DeRail_2D.Components.Objects.Particles.PointSpriteParticles.ParticleSystems;
-using DeRail_2D.Debug;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;

@@ -3,7 +3,6 @@ using System.Linq;
 using DeRail_2D;
 using DeRail_2D.Components.Objects.Particles.PointSpriteParticles;
 using Microsoft.Xna.Framework;
-using DeRail_2D.Components.Graphics.Cameras;
 using Microsoft.Xna.Framework.Graphics;
 using DeRail_2D.Components.Objects.Particles.PointSpriteParticles.ParticleSystems;
 

@@ -1,6 +1,5 @@
 using DALVEVIK.StageElements;
 using DALVEVIK.Session;
-using DeRail_2D.ObjectSaveLoad;
 using Microsoft.Xna.Framework;
 using Sprites;
 using System.Xml.Serialization;

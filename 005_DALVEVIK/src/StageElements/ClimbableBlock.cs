@@ -3,8 +3,6 @@ using DeRail_2D.Components.Objects;
 using Sprites.Objects;
 using Microsoft.Xna.Framework;
 using Sprites;
-using DeRail_2D.Debug;
-using DeRail_2D.Components.Objects.Collision;
 using DeRail_2D.Components.GameStates;
 
 

@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using DeRail_2D.Components.GameStates;
-using DeRail_2D.Components.Graphics.ProceduralGraphics;
-using DeRail_2D.Components.GUI.GUIStates;
 using DeRail_2D.Components.Objects;
 using DeRail_2D.Components.Objects.Particles.PointSpriteParticles.ParticleSystems;
 using DeRail_2D.Components.Physics;
 using DeRail_2D.Components.Sound;
-using DeRail_2D.Tools;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Sprites;

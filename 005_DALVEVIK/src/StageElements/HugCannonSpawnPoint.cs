@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DeRail_2D.Components.GameStates;
-using DeRail_2D.Components.Physics.CollisionDetectionSAP;
 using DeRail_2D.Components.Sound;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -12,6 +12,21 @@ namespace DALVEVIK.StageElements
     public class SAPRectangle
     {
         /// <summary>
+        /// Collidable values of the map's collision strips, by the strip's tile ID: corners and
+        /// no-bounce strips block from every side, single-sided ones only what falls onto them, and
+        /// no-collision strips and ladders report contact without blocking.
+        /// </summary>
+        public static class CollType
+        {
+            public const byte INNER = CollidableSides.None;
+            public const byte OUTER = CollidableSides.None;
+            public const byte NOBOUNCE = CollidableSides.None;
+            public const byte SINGLE = CollidableSides.Bottom;
+            public const byte NOCOLL = CollidableSides.Nothing;
+            public const byte LADDER = CollidableSides.Nothing;
+        }
+
+        /// <summary>
         /// The first argument is the other box in the collision; the two vectors are this box's
         /// movement and the other box's movement.
         /// </summary>

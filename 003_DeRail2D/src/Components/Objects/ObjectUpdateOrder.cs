@@ -3,12 +3,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using DeRail_2D;
-using DeRail_2D.Debug;
 using DeRail_2D.Utils;
-using DeRail_2D.Utils.Components;
 using DeRail_2D.Components.GameStates;
 using DeRail_2D.Components.Physics;
-using DeRail_2D.Components.Objects.Components.Graphics;
 using DeRail_2D.Utils.Collections;
 #endregion
 namespace DeRail_2D.Components.Objects

@@ -1,7 +1,6 @@
 #region Includes
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using DeRail_2D.Components.Physics.Objects;
 #endregion
 namespace DeRail_2D.Components.Physics
 {
@@ -18,6 +17,13 @@ namespace DeRail_2D.Components.Physics
         CT_WORLD,
         CT_OBJECT,
         CT_TRIDOWNLEFT,
-        CT_TRIDOWNRIGHT
+        CT_TRIDOWNRIGHT,
+
+        // The sides of a block that each type makes solid: its top stops what moves down onto it
+        // (CT_DOWN), its left side what moves right (CT_RIGHT), and so on.
+        Top = CT_DOWN,
+        Bottom = CT_UP,
+        Left = CT_RIGHT,
+        Right = CT_LEFT
     }
 }

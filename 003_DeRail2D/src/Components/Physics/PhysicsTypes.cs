@@ -1,13 +1,7 @@
 #region Includes
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using DeRail_2D.Debug;
-using DeRail_2D.Utils.Tools;
-using DeRail_2D.Utils.Geometry;
-using DeRail_2D.Utils.TileEngine;
 using DeRail_2D.Components.GameStates;
-using DeRail_2D.Components.Physics.Objects;
-using DeRail_2D.Utils.Geometry.Shapes3D;
 #endregion
 
 namespace DeRail_2D.Components.Physics
@@ -20,5 +14,6 @@ namespace DeRail_2D.Components.Physics
         PHYSICS_GRAVITY = 0,
         PHYSICS_MOVEABLE,
         PHYSICS_STATIC,
+        PT_BOUNCE,
     }
 }

@@ -72,7 +72,9 @@ namespace DeRail_2D.Components.Threading
                     minCore = AvailableCores[i];
                 }
             }
+#if XBOX
             Thread.CurrentThread.SetProcessorAffinity(new int[] { minCore });
+#endif
         }
 
         /// <summary>
@@ -99,6 +101,8 @@ namespace DeRail_2D.Components.Threading
 
             Stopped = false;
             Thread = new Thread(Work);
+            // A worker that does not stop in time must not keep the process alive.
+            Thread.IsBackground = true;
             Thread.Start();
         }
 
@@ -188,21 +192,21 @@ namespace DeRail_2D.Components.Threading
         public void Stop()
         {
             this.Stopping = true;
-            // Gives the loop 5 seconds to notice Stopping before the thread is aborted.
+            // Gives the loop 5 seconds to notice Stopping; after that the thread is left to end
+            // with the process, as a background thread.
             if (!Thread.Join(5000))
             {
-                Thread.Abort();
                 Stopped = true;
                 Debugger.WriteLine("Worker was forcibly put to sleep");
             }
         }
 
         /// <summary>
-        /// Kills the thread
+        /// Kills the thread: it stops after its current task, without waiting for it
         /// </summary>
         public void Kill()
         {
-            Thread.Abort();
+            Stopping = true;
         }
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DeRail_2D.Utils.Euclaid2D;
-using DeRail_2D.Components.Debug;
 using DeRail_2D.Components.Update;
 
 namespace DeRail_2D.Utils.UpdateTree

@@ -1,7 +1,6 @@
 #region Includes
 using System;
 using Microsoft.Xna.Framework;
-using DeRail_2D.Debug;
 using DeRail_2D.Components.Threading;
 using DeRail_2D.Components.Objects.Particles;
 using System.Threading;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DeRail_2D.Utils.Euclaid2D;
 using DeRail_2D.Components.Debug;
 using DeRail_2D.Components.Objects;
 using DeRail_2D.Components.Threading;
