@@ -180,7 +180,7 @@ namespace DeRailGUI
 			try
 			{
 				// Path is relative to the working directory; LoadGUILibrary reads the same file.
-				file = File.Create("Content\\GUI.xml");
+				file = File.Create("Content/GUI.xml");
 				serializer.Serialize(file, library);
 			}
 			catch (Exception e)
@@ -205,7 +205,7 @@ namespace DeRailGUI
 
 			try
 			{
-				file = File.OpenRead("Content\\GUI.xml");
+				file = File.OpenRead("Content/GUI.xml");
 				library = (GUILibrary) serializer.Deserialize(file);
 				// Registers, initializes and activates the loaded GUIs; see
 				// GUILibrary.Instanciate.

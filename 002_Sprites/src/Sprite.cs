@@ -162,9 +162,9 @@ namespace Sprites
         {
             // Reads raw image files relative to the "Content" folder, bypassing the content
             // pipeline.
-            if (string.IsNullOrEmpty(TextureName) || !File.Exists("Content\\" + TextureName))
+            if (string.IsNullOrEmpty(TextureName) || !File.Exists("Content/" + TextureName))
                 return false;
-            Stream stream = File.OpenRead("Content\\" + TextureName);
+            Stream stream = File.OpenRead("Content/" + TextureName);
             Texture = Texture2D.FromStream(gd, stream);
             stream.Close();
             return true;

@@ -162,13 +162,13 @@ namespace Sprites
         {
             if (!Directory.Exists(folder))
                 Directory.CreateDirectory(folder);
-            // Appends a backslash so the sprite name can be concatenated directly into a file
+            // Appends a slash so the sprite name can be concatenated directly into a file
             // path.
-            if (!folder.EndsWith("\\"))
-                folder += "\\";
+            if (!folder.EndsWith("/"))
+                folder += "/";
             foreach (Sprite sp in Sprites)
             {
-                // Each sprite is written to "<folder>\<Name>.compsprite", the pattern the folder
+                // Each sprite is written to "<folder>/<Name>.compsprite", the pattern the folder
                 // loaders scan for.
                 sp.SaveToCompressedFile(folder + sp.Name + ".compsprite");
             }

@@ -124,7 +124,7 @@ namespace Tilesets
                     
                     // The path is relative to the working directory, and an existing file is
                     // overwritten. Any exception is swallowed and reported only as a false return.
-                    fileStream = new System.IO.FileStream("Content\\Maps\\" + filename + ".compmap", System.IO.FileMode.Create,
+                    fileStream = new System.IO.FileStream("Content/Maps/" + filename + ".compmap", System.IO.FileMode.Create,
                                                           System.IO.FileAccess.Write, System.IO.FileShare.None);
                     writer = new System.IO.BinaryWriter(fileStream);
                     writer.Write(Grid.X);
@@ -177,7 +177,7 @@ namespace Tilesets
 
                 try
                 {
-                    fileStream = new System.IO.FileStream("Content\\Maps\\" + filename + ".compmap", System.IO.FileMode.Open,
+                    fileStream = new System.IO.FileStream("Content/Maps/" + filename + ".compmap", System.IO.FileMode.Open,
                                                           System.IO.FileAccess.Read, System.IO.FileShare.None);
                     reader = new System.IO.BinaryReader(fileStream);
                     newTilemap = new Tilemap(reader);

@@ -108,11 +108,11 @@ namespace Tilesets
         {
             List<Tileset> tilesets = new List<Tileset>();
             TilesetList list = null;
-            if (File.Exists("Content\\Tilesets.txt"))
+            if (File.Exists("Content/Tilesets.txt"))
             {
                 // If the file is missing, an empty list is returned. Each name is loaded as the
                 // content asset Tilesets\<name> with the default 16x16 tile size.
-                Stream stream = File.OpenRead("Content\\Tilesets.txt");
+                Stream stream = File.OpenRead("Content/Tilesets.txt");
                 list = new TilesetList(new StreamReader(stream));
                 stream.Close();
             }

@@ -96,7 +96,7 @@ namespace DALVEVIK
             FontProvider.Add("D3Globalism_15", Content.Load<SpriteFont>(@"Fonts//D3Globalism_15"));
             FontProvider.Add("D3Globalism_36", Content.Load<SpriteFont>(@"Fonts//D3Globalism_36"));
 
-            Sprite.LoadAllCompressedInFolder(@"Content\Sprites\Import", Content);
+            Sprite.LoadAllCompressedInFolder(@"Content/Sprites/Import", Content);
 
             BuyButtonHack = SpriteManager.Instance.GetSprite("BuyButton");
 

@@ -292,12 +292,12 @@ namespace DALVEVIK.Enemies
                 // Cannon enemies spawn hugs from hug.txt. That file is loaded and cached once, on
                 // first use.
                 case Attack.HugCannon:
-            if (!EnemySettings.Contains("Content\\Params\\hug.txt"))
+            if (!EnemySettings.Contains("Content/Params/hug.txt"))
             {
-                EnemySettings hugSettings = (EnemySettings)ObjectAnalyzer.FillObjectWithSettings(typeof(EnemySettings), "Content\\Params\\hug.txt");
+                EnemySettings hugSettings = (EnemySettings)ObjectAnalyzer.FillObjectWithSettings(typeof(EnemySettings), "Content/Params/hug.txt");
                 if (hugSettings != null)
                 {
-                    EnemySettings.Add("Content\\Params\\hug.txt", hugSettings);
+                    EnemySettings.Add("Content/Params/hug.txt", hugSettings);
                 }
             }
             break;
@@ -531,7 +531,7 @@ namespace DALVEVIK.Enemies
                                     this.Position + offset,
                                     SpriteManager.Instance.GetSprite("Sprite"), "Right",
                                     new Rectangle(-16, -16, 32, 32),
-                                    EnemySettings.Get("Content\\Params\\hug.txt"),
+                                    EnemySettings.Get("Content/Params/hug.txt"),
                                     ObjectManager);
 
                                 hug.Velocity = new Vector2(Position.X > Cat.Current.Position.X ? -400 : 400, -100);

@@ -264,14 +264,14 @@ namespace DALVEVIK.GameStates
 
             Map.InitializeLayers(Tilesets);
 
-            if (!EnemySettings.Contains(@"Content\Params\hug.txt"))
-                EnemySettings.Add("Content\\Params\\hug.txt", (EnemySettings)ObjectAnalyzer.FillObjectWithSettings(typeof(EnemySettings), @"Content\Params\hug.txt"));
+            if (!EnemySettings.Contains(@"Content/Params/hug.txt"))
+                EnemySettings.Add("Content/Params/hug.txt", (EnemySettings)ObjectAnalyzer.FillObjectWithSettings(typeof(EnemySettings), @"Content/Params/hug.txt"));
 
-            WeaponSettings.Add((WeaponSettings)ObjectAnalyzer.FillObjectWithSettings(typeof(WeaponSettings), @"Content\Params\gravitygun.txt"));
-            WeaponSettings.Add((WeaponSettings)ObjectAnalyzer.FillObjectWithSettings(typeof(WeaponSettings), @"Content\Params\grenade.txt"));
-            WeaponSettings.Add((WeaponSettings)ObjectAnalyzer.FillObjectWithSettings(typeof(WeaponSettings), @"Content\Params\megablaster.txt"));
-            WeaponSettings.Add((WeaponSettings)ObjectAnalyzer.FillObjectWithSettings(typeof(WeaponSettings), @"Content\Params\bouncinggrenade.txt"));
-            WeaponSettings.Add((WeaponSettings)ObjectAnalyzer.FillObjectWithSettings(typeof(WeaponSettings), @"Content\Params\agravitygun.txt"));
+            WeaponSettings.Add((WeaponSettings)ObjectAnalyzer.FillObjectWithSettings(typeof(WeaponSettings), @"Content/Params/gravitygun.txt"));
+            WeaponSettings.Add((WeaponSettings)ObjectAnalyzer.FillObjectWithSettings(typeof(WeaponSettings), @"Content/Params/grenade.txt"));
+            WeaponSettings.Add((WeaponSettings)ObjectAnalyzer.FillObjectWithSettings(typeof(WeaponSettings), @"Content/Params/megablaster.txt"));
+            WeaponSettings.Add((WeaponSettings)ObjectAnalyzer.FillObjectWithSettings(typeof(WeaponSettings), @"Content/Params/bouncinggrenade.txt"));
+            WeaponSettings.Add((WeaponSettings)ObjectAnalyzer.FillObjectWithSettings(typeof(WeaponSettings), @"Content/Params/agravitygun.txt"));
 
             ProgressBG = Game.Content.Load<Texture2D>("GUI\\InGame\\ProgressBG");
             Progress = Game.Content.Load<Texture2D>("GUI\\InGame\\Progress");
@@ -284,7 +284,7 @@ namespace DALVEVIK.GameStates
             if (WOTs == null)
             {
                 WOTs = new List<WOTileset>();
-                foreach (string file in Directory.GetFiles("Content\\Tilesets\\", "*.xml"))
+                foreach (string file in Directory.GetFiles("Content/Tilesets/", "*.xml"))
                 {
                     try
                     {

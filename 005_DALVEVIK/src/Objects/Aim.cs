@@ -42,7 +42,7 @@ namespace DALVEVIK.Objects
             BoundingRectangle = new Rectangle(0,0,32,32);
             if (Params == null)
             {
-                Params = (AimParams)ObjectAnalyzer.FillObjectWithSettings(typeof(AimParams), "Content\\Params\\aim.txt");
+                Params = (AimParams)ObjectAnalyzer.FillObjectWithSettings(typeof(AimParams), "Content/Params/aim.txt");
             }
             if (Params != null)
             {

@@ -118,7 +118,7 @@ namespace DALVEVIK.Objects
 
             // Values from cat.txt override the field defaults for speed, invincibility and freeze
             // time.
-            CatParams par = (CatParams)ObjectAnalyzer.FillObjectWithSettings(typeof(CatParams), "Content\\Params\\cat.txt");
+            CatParams par = (CatParams)ObjectAnalyzer.FillObjectWithSettings(typeof(CatParams), "Content/Params/cat.txt");
             this.Speed = par.Speed;
             this.invincibleTime = par.invincibleTime;
             this.freezeTime = par.freezingTime;

@@ -172,10 +172,10 @@ namespace DALVEVIK.Pacing
         /// </summary>
         public bool LoadAll()
         {
-            if (!Directory.Exists(@"Content\Maps\Pacing"))
+            if (!Directory.Exists(@"Content/Maps/Pacing"))
                 return false;
 
-            string[] allfiles = Directory.GetFiles(@"Content\Maps\Pacing", "*.txt");
+            string[] allfiles = Directory.GetFiles(@"Content/Maps/Pacing", "*.txt");
             Stream stream;
             foreach (string file in allfiles)
             {

@@ -21,13 +21,13 @@ namespace DALVEVIK.Settings
         /// </summary>
         public static void LoadSettings()
         {
-            if (!File.Exists(@"Content\Maps\Settings.txt"))
+            if (!File.Exists(@"Content/Maps/Settings.txt"))
                 return;
 
             Stream stream = null;
             try
             {
-                stream = File.OpenRead(@"Content\Maps\Settings.txt");
+                stream = File.OpenRead(@"Content/Maps/Settings.txt");
                 StreamReader reader = new StreamReader(stream);
                 string[] pars;
                 while (!reader.EndOfStream)

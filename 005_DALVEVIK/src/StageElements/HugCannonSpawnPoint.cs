@@ -114,7 +114,7 @@ namespace DALVEVIK.StageElements
             {
                 return;
             }
-            DALVEVIK.Enemies.EnemyBase enemy2 = DALVEVIK.Enemies.EnemyBase.NewEnemy(myenemy.Position, SpriteManager.Instance.GetSprite("Sprite"), EnemyAnimation, EnemyBounds, DALVEVIK.Settings.EnemySettings.Get(@"Content\Params\hug.txt"), GameState.Current.ObjectManager);
+            DALVEVIK.Enemies.EnemyBase enemy2 = DALVEVIK.Enemies.EnemyBase.NewEnemy(myenemy.Position, SpriteManager.Instance.GetSprite("Sprite"), EnemyAnimation, EnemyBounds, DALVEVIK.Settings.EnemySettings.Get(@"Content/Params/hug.txt"), GameState.Current.ObjectManager);
 
             // Make the new enemy go
             if (SoundManager.NumberPlaying("Hug_Canon") < 2)
