@@ -34,8 +34,14 @@ namespace DALVEVIK.Tests
         private readonly Thread thread;
         private Exception failure;
 
+        /// <summary>
+        /// The storage stand-in keeps the saves of a test run here.
+        /// </summary>
+        public static readonly string StorageFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dalvevik-tests-" + Environment.ProcessId);
+
         public GameFixture()
         {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", StorageFolder);
             ManualResetEventSlim started = new ManualResetEventSlim();
             thread = new Thread(() =>
             {
@@ -87,6 +93,7 @@ namespace DALVEVIK.Tests
         {
             Game.Actions.Enqueue(Game.Exit);
             thread.Join(TimeSpan.FromSeconds(30));
+            try { System.IO.Directory.Delete(StorageFolder, true); } catch (System.IO.IOException) { }
         }
     }
 
