@@ -1,8 +1,10 @@
 // Stand-in for XNA 4.0's Microsoft.Xna.Framework.GamerServices (Xbox LIVE guide, marketplace and
 // sign-in), which MonoGame does not have and which is not rebuilt here. There is no guide
 // overlay, the game is unpaid (trial mode), the marketplace buys nothing and the keyboard input
-// answers at once with its default text.
+// answers at once with its default text. Its component also runs the stand-in gamepad
+// (VirtualGamePad.cs).
 using System;
+using Microsoft.Xna.Framework.Input;
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
@@ -51,12 +53,25 @@ namespace Microsoft.Xna.Framework.GamerServices
     }
 
     /// <summary>
-    /// The platform component of the gamer services.
+    /// The platform component of the gamer services. Here it also runs the stand-in gamepad
+    /// (VirtualGamePad), as the game adds this component and nothing else of the platform.
     /// </summary>
     public class GamerServicesComponent : GameComponent
     {
         public GamerServicesComponent(Game game) : base(game)
         {
+        }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+            VirtualGamePad.Attach();
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            VirtualGamePad.Update();
+            base.Update(gameTime);
         }
     }
 }
