@@ -16,7 +16,10 @@ namespace DALVEVIK.Tests
         public readonly ConcurrentQueue<Action> Actions = new ConcurrentQueue<Action>();
         public volatile int Updates;
 
-        public TestGame() : base(false, false) { }
+        public TestGame() : base(false, false)
+        {
+            new DeRail_2D.Components.Sound.SoundManager(this, "Xbox\\DALVEVIK", "Xbox\\Sound Bank", "Xbox\\Wave Bank");
+        }
 
         protected override void Update(GameTime gameTime)
         {
@@ -53,6 +56,7 @@ namespace DALVEVIK.Tests
                 }
                 catch (Exception e) { failure = e; started.Set(); }
             });
+            thread.IsBackground = true;
             thread.Start();
             started.Wait(TimeSpan.FromSeconds(60));
             if (failure != null) throw failure;
@@ -80,6 +84,12 @@ namespace DALVEVIK.Tests
         /// <summary>
         /// Waits for the game to run the given number of updates.
         /// </summary>
+        public void Seconds(double seconds)
+        {
+            Thread.Sleep(TimeSpan.FromSeconds(seconds));
+            Frames(2);
+        }
+
         public void Frames(int count)
         {
             int until = Game.Updates + count;
