@@ -14,11 +14,8 @@ using Xunit;
 
 namespace DALVEVIK.Tests
 {
-    [Collection("Game")]
-    public class EngineTests
+    public partial class GameTests
     {
-        private readonly GameFixture fixture;
-        public EngineTests(GameFixture fixture) { this.fixture = fixture; }
 
         private static readonly List<string> order = new List<string>();
 

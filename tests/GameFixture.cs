@@ -1,25 +1,30 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
-using DeRail_2D;
+using DeRail_2D.Components.GameStates;
+using DeRail_2D.Components.Sound;
+using DeRailGUI;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
 namespace DALVEVIK.Tests
 {
     /// <summary>
-    /// The game under test, run by its own thread as the program runs it; test code is handed to
-    /// that thread and run between its updates.
+    /// The game under test: the real Demo, run by its own thread as Program.Main runs it. Test code
+    /// is handed to that thread and run between its updates; what the screen shows from frame to
+    /// frame is written down.
     /// </summary>
-    public class TestGame : DeRailGame
+    public class TestGame : Demo
     {
         public readonly ConcurrentQueue<Action> Actions = new ConcurrentQueue<Action>();
         public volatile int Updates;
-
-        public TestGame() : base(false, false)
-        {
-            new DeRail_2D.Components.Sound.SoundManager(this, "Xbox\\DALVEVIK", "Xbox\\Sound Bank", "Xbox\\Wave Bank");
-        }
+        public readonly List<string> Timeline = new List<string>();
 
         protected override void Update(GameTime gameTime)
         {
@@ -27,20 +32,46 @@ namespace DALVEVIK.Tests
             while (Actions.TryDequeue(out action))
                 action();
             base.Update(gameTime);
+            Record();
             Updates++;
+        }
+
+        /// <summary>
+        /// Notes the state, the GUI, the intro's stage (the animation it draws) and whether Intro_1
+        /// plays.
+        /// </summary>
+        private void Record()
+        {
+            string stage = "";
+            if (GameState.Current is DALVEVIK.GameStates.Intro)
+            {
+                Func<string, bool> flag = name => (bool)typeof(DALVEVIK.GameStates.Intro).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameState.Current);
+                if (flag("introStarted") && !flag("Done"))
+                    stage = flag("SecondStage") ? "2" : "1";
+            }
+            string entry = (GameState.Current == null ? "" : GameState.Current.Name) + "|" + (GUI.Current == null ? "" : GUI.Current.Name)
+                + "|" + stage + "|" + (SoundManager.IsPlaying("Intro_1", null, false) ? "Intro_1" : "");
+            lock (Timeline)
+                if (Timeline.Count == 0 || Timeline[Timeline.Count - 1] != entry)
+                    Timeline.Add(entry);
+        }
+
+        public void ExitGame()
+        {
+            OnExiting(this, EventArgs.Empty);
         }
     }
 
     public class GameFixture : IDisposable
     {
-        public TestGame Game { get; private set; }
-        private readonly Thread thread;
-        private Exception failure;
-
         /// <summary>
         /// The storage stand-in keeps the saves of a test run here.
         /// </summary>
         public static readonly string StorageFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dalvevik-tests-" + Environment.ProcessId);
+
+        public TestGame Game { get; private set; }
+        private readonly Thread thread;
+        private Exception failure;
 
         public GameFixture()
         {
@@ -81,15 +112,15 @@ namespace DALVEVIK.Tests
             On(() => { action(); return 0; });
         }
 
-        /// <summary>
-        /// Waits for the game to run the given number of updates.
-        /// </summary>
         public void Seconds(double seconds)
         {
             Thread.Sleep(TimeSpan.FromSeconds(seconds));
             Frames(2);
         }
 
+        /// <summary>
+        /// Waits for the game to run the given number of updates.
+        /// </summary>
         public void Frames(int count)
         {
             int until = Game.Updates + count;
@@ -97,6 +128,35 @@ namespace DALVEVIK.Tests
             while (Game.Updates < until && DateTime.Now < end)
                 Thread.Sleep(5);
             Assert.True(Game.Updates >= until, "the game stopped updating");
+        }
+
+        /// <summary>
+        /// Waits, up to the given seconds, for the condition to hold on the game thread.
+        /// </summary>
+        public void Until(Func<bool> condition, double seconds = 60)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!On(condition))
+            {
+                Assert.True(DateTime.Now < end, "timed out waiting");
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// Presses and releases pad buttons, held for a few frames as a player would.
+        /// </summary>
+        public void Tap(Buttons buttons)
+        {
+            VirtualGamePad.Press(buttons);
+            Frames(4);
+            VirtualGamePad.Release(buttons);
+            Frames(4);
+        }
+
+        public string Gui
+        {
+            get { return On(() => GUI.Current == null ? null : GUI.Current.Name); }
         }
 
         public void Dispose()
@@ -109,4 +169,33 @@ namespace DALVEVIK.Tests
 
     [CollectionDefinition("Game")]
     public class GameCollection : ICollectionFixture<GameFixture> { }
+
+    /// <summary>
+    /// Tests of the running game, in the order RunOrder gives (then by name): start-up first,
+    /// leaving the game last.
+    /// </summary>
+    [Collection("Game")]
+    [TestCaseOrderer("DALVEVIK.Tests.RunOrderer", "DALVEVIK.Tests")]
+    public partial class GameTests
+    {
+        private readonly GameFixture fixture;
+        public GameTests(GameFixture fixture) { this.fixture = fixture; }
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class RunOrderAttribute : Attribute
+    {
+        public int Order { get; private set; }
+        public RunOrderAttribute(int order) { Order = order; }
+    }
+
+    public class RunOrderer : ITestCaseOrderer
+    {
+        public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
+        {
+            return testCases.OrderBy(t => t.TestMethod.Method.GetCustomAttributes(typeof(RunOrderAttribute).AssemblyQualifiedName)
+                    .Select(a => (int)a.GetConstructorArguments().First()).FirstOrDefault())
+                .ThenBy(t => t.TestMethod.Method.Name);
+        }
+    }
 }

@@ -7,8 +7,7 @@ using Xunit;
 
 namespace DALVEVIK.Tests
 {
-    [Collection("Game")]
-    public class PlatformTests
+    public partial class GameTests
     {
         private static SaveManager OpenStorage()
         {
@@ -21,6 +20,8 @@ namespace DALVEVIK.Tests
         [Fact]
         public void SaveManagerSavesToStorageAndReadsItBack()
         {
+            fixture.On(() =>
+            {
             SaveManager manager = OpenStorage();
             PlaySession session = PlaySession.NewSession();
             session.TotalPoints = 1234;
@@ -39,6 +40,7 @@ namespace DALVEVIK.Tests
             DALVEVIK.SaveGame.SaveGame.HighScoreEntry entry = Assert.Single(DALVEVIK.SaveGame.SaveGame.Current.NormalHighScore);
             Assert.Equal("ABC", entry.Name);
             Assert.Equal(7, entry.Combo);
+            });
         }
 
         [Fact]

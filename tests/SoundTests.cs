@@ -7,11 +7,8 @@ namespace DALVEVIK.Tests
     /// <summary>
     /// SoundManager through the game's XACT files; every cue there is a 0.2 s silent wave.
     /// </summary>
-    [Collection("Game")]
-    public class SoundTests
+    public partial class GameTests
     {
-        private readonly GameFixture fixture;
-        public SoundTests(GameFixture fixture) { this.fixture = fixture; }
 
         [Fact]
         public void ACuePlaysOnceAndEnds()

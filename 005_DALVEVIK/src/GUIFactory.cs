@@ -314,8 +314,9 @@ namespace DALVEVIK
         {
             SoundManager.PlayIfNotPlaying("NewGame_1", GUI.Current, true);
             // The level is taken from the current session before NewSession replaces it. Swapping
-            // these two lines would restart from the new session's level instead.
-            Demo.ChangeLevel(PlaySession.Current.CurrentLevel);
+            // these two lines would restart from the new session's level instead. On the level-end
+            // screen the session already points at the next level, so the finished one is one less.
+            Demo.ChangeLevel(PlaySession.Current.CurrentLevel - (GUI.Current.Name == "LevelEnd" ? 1 : 0));
 
             PlaySession.NewSession();
         }
@@ -521,9 +522,8 @@ namespace DALVEVIK
         public static void LevelEnd_ConfirmExit_Yes(GUIControl control)
         {
             SoundManager.PlayIfNotPlaying("MenuConfirm_1", GUI.Current, true);
-            // The level is advanced before leaving, so a later Continue from the main menu resumes
-            // at the next level rather than replaying this one.
-            PlaySession.Current.CurrentLevel++;
+            // Finishing the level already advanced the session to the next level, so a later
+            // Continue from the main menu resumes there.
             GUI.ActivateGUI("MainMenu");
         }
         #endregion
