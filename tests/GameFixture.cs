@@ -25,6 +25,10 @@ namespace DALVEVIK.Tests
         public readonly ConcurrentQueue<Action> Actions = new ConcurrentQueue<Action>();
         public volatile int Updates;
         public readonly List<string> Timeline = new List<string>();
+        /// <summary>
+        /// Every cue that has played since a test last cleared it.
+        /// </summary>
+        public readonly HashSet<string> Heard = new HashSet<string>();
 
         protected override void Update(GameTime gameTime)
         {
@@ -50,10 +54,15 @@ namespace DALVEVIK.Tests
                     stage = flag("SecondStage") ? "2" : "1";
             }
             string entry = (GameState.Current == null ? "" : GameState.Current.Name) + "|" + (GUI.Current == null ? "" : GUI.Current.Name)
-                + "|" + stage + "|" + (SoundManager.IsPlaying("Intro_1", null, false) ? "Intro_1" : "");
+                + "|" + stage + "|" + (SoundManager.IsPlaying("Intro_1", null, false) ? "Intro_1" : "")
+                + "|" + (GameState.Current != null && !GameState.Current.DoneLoading ? "loading" : "");
             lock (Timeline)
                 if (Timeline.Count == 0 || Timeline[Timeline.Count - 1] != entry)
                     Timeline.Add(entry);
+
+            object sounds = typeof(SoundManager).GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (string cue in ((IDictionary<string, List<DeRailSound>>)typeof(SoundManager).GetField("PlayingByName", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sounds)).Keys)
+                Heard.Add(cue);
         }
 
         public void ExitGame()
@@ -152,6 +161,14 @@ namespace DALVEVIK.Tests
             Frames(4);
             VirtualGamePad.Release(buttons);
             Frames(4);
+        }
+
+        /// <summary>
+        /// Reads a private field of a game object.
+        /// </summary>
+        public static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
         }
 
         public string Gui

@@ -37,7 +37,7 @@ namespace DALVEVIK.Tests
             int second = System.Array.FindIndex(timeline, e => e.StartsWith("Intro||2|"));
             int select = System.Array.FindIndex(timeline, e => e.StartsWith("Intro|ControllerSelect|"));
             Assert.True(first >= 0 && first < second && second < select, string.Join("\n", timeline));
-            Assert.Contains(timeline.Take(select), e => e.EndsWith("|Intro_1"));
+            Assert.Contains(timeline.Take(select), e => e.Contains("|Intro_1"));
         }
 
         [Fact, RunOrder(-10)]
