@@ -100,6 +100,7 @@ namespace DALVEVIK.Tests
             thread.Start();
             started.Wait(TimeSpan.FromSeconds(60));
             if (failure != null) throw failure;
+            Until(() => DeRailGUI.GUI.Current != null); // the intro is over
         }
 
         /// <summary>
@@ -169,6 +170,14 @@ namespace DALVEVIK.Tests
         public static T Field<T>(object target, string name)
         {
             return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+        }
+
+        /// <summary>
+        /// Waits for the game's Run to return, as it does when the game exits.
+        /// </summary>
+        public bool WaitForExit(double seconds)
+        {
+            return thread.Join(TimeSpan.FromSeconds(seconds));
         }
 
         public string Gui

@@ -24,6 +24,8 @@ namespace DALVEVIK.Tests
         {
             fixture.On(() => GUI.ActivateGUI("MainMenu"));
             fixture.Frames(2);
+            if (fixture.Gui == "ControllerSelect") // no pad picked yet
+                fixture.Tap(Buttons.A);
         }
 
         [Fact, RunOrder(-20)]
