@@ -43,7 +43,6 @@ namespace Microsoft.Xna.Framework.Input
         private static readonly object sync = new object();
         private static Buttons held;
         private static Vector2 heldLeftStick, heldRightStick;
-        private static float heldLeftTrigger, heldRightTrigger;
 
         private static IntPtr joystick;
 
@@ -87,14 +86,11 @@ namespace Microsoft.Xna.Framework.Input
                     buttons |= key.Value;
             Vector2 left = Direction(keyboard, Keys.Left, Keys.Right, Keys.Down, Keys.Up);
             Vector2 right = Direction(keyboard, Keys.A, Keys.D, Keys.S, Keys.W);
-            float leftTrigger, rightTrigger;
             lock (sync)
             {
                 buttons |= held;
                 left = Vector2.Clamp(left + heldLeftStick, -Vector2.One, Vector2.One);
                 right = Vector2.Clamp(right + heldRightStick, -Vector2.One, Vector2.One);
-                leftTrigger = (buttons & Buttons.LeftTrigger) != 0 ? 1f : heldLeftTrigger;
-                rightTrigger = (buttons & Buttons.RightTrigger) != 0 ? 1f : heldRightTrigger;
             }
 
             for (int i = 0; i < sdlButtons.Length; i++)
@@ -105,8 +101,8 @@ namespace Microsoft.Xna.Framework.Input
             SDL_JoystickSetVirtualAxis(joystick, 2, Axis(right.X));
             SDL_JoystickSetVirtualAxis(joystick, 3, Axis(-right.Y));
             // SDL maps a trigger's whole axis, -32768 to 32767, onto released to fully pressed.
-            SDL_JoystickSetVirtualAxis(joystick, 4, Axis(leftTrigger * 2 - 1));
-            SDL_JoystickSetVirtualAxis(joystick, 5, Axis(rightTrigger * 2 - 1));
+            SDL_JoystickSetVirtualAxis(joystick, 4, Axis((buttons & Buttons.LeftTrigger) != 0 ? 1 : -1));
+            SDL_JoystickSetVirtualAxis(joystick, 5, Axis((buttons & Buttons.RightTrigger) != 0 ? 1 : -1));
         }
 
         /// <summary>
@@ -152,18 +148,6 @@ namespace Microsoft.Xna.Framework.Input
         {
             lock (sync)
                 heldRightStick = position;
-        }
-
-        /// <summary>
-        /// For tests: holds the triggers (0 to 1) until set back to zero.
-        /// </summary>
-        internal static void SetTriggers(float left, float right)
-        {
-            lock (sync)
-            {
-                heldLeftTrigger = MathHelper.Clamp(left, 0, 1);
-                heldRightTrigger = MathHelper.Clamp(right, 0, 1);
-            }
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using System.Threading;
 using DeRail_2D;
 using DeRail_2D.Components.Draw;
@@ -138,13 +137,9 @@ namespace DALVEVIK.Tests
             {
                 get
                 {
-                    int active = (int)Field("firstActiveParticle"), free = (int)Field("firstFreeParticle");
+                    int active = GameFixture.Field<int>(this, "firstActiveParticle"), free = GameFixture.Field<int>(this, "firstFreeParticle");
                     return (free - active + 4) % 4;
                 }
-            }
-            private object Field(string name)
-            {
-                return typeof(ParticleSystem).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
             }
         }
 

@@ -31,11 +31,7 @@ namespace DALVEVIK.Tests
 
         private bool AmbiencePaused()
         {
-            return fixture.On(() =>
-            {
-                object sounds = typeof(SoundManager).GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                return GameFixture.Field<Dictionary<string, List<DeRailSound>>>(sounds, "PlayingByName")["Ambience_1"].All(s => s.Cue.IsPaused);
-            });
+            return fixture.On(() => TestGame.PlayingByName()["Ambience_1"].All(s => s.Cue.IsPaused));
         }
 
         [Fact]

@@ -49,7 +49,7 @@ namespace DALVEVIK.Tests
             string stage = "";
             if (GameState.Current is DALVEVIK.GameStates.Intro)
             {
-                Func<string, bool> flag = name => (bool)typeof(DALVEVIK.GameStates.Intro).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameState.Current);
+                Func<string, bool> flag = name => GameFixture.Field<bool>(GameState.Current, name);
                 if (flag("introStarted") && !flag("Done"))
                     stage = flag("SecondStage") ? "2" : "1";
             }
@@ -60,9 +60,17 @@ namespace DALVEVIK.Tests
                 if (Timeline.Count == 0 || Timeline[Timeline.Count - 1] != entry)
                     Timeline.Add(entry);
 
-            object sounds = typeof(SoundManager).GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            foreach (string cue in ((IDictionary<string, List<DeRailSound>>)typeof(SoundManager).GetField("PlayingByName", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sounds)).Keys)
+            foreach (string cue in PlayingByName().Keys)
                 Heard.Add(cue);
+        }
+
+        /// <summary>
+        /// The sounds SoundManager plays, by cue name.
+        /// </summary>
+        public static Dictionary<string, List<DeRailSound>> PlayingByName()
+        {
+            object sounds = typeof(SoundManager).GetField("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return GameFixture.Field<Dictionary<string, List<DeRailSound>>>(sounds, "PlayingByName");
         }
 
         public void ExitGame()
@@ -165,11 +173,14 @@ namespace DALVEVIK.Tests
         }
 
         /// <summary>
-        /// Reads a private field of a game object.
+        /// Reads a private field of a game object, declared in its class or a base class.
         /// </summary>
         public static T Field<T>(object target, string name)
         {
-            return (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+            Type type = target.GetType();
+            while (type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance) == null)
+                type = type.BaseType;
+            return (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
         }
 
         /// <summary>

@@ -85,15 +85,14 @@ namespace DeRail_2D.Components.Draw
         /// </summary>
         protected virtual void ProcessInOutQueues()
         {
-            List<DeRailObject> queued = new List<DeRailObject>(InQueue);
-            InQueue.Clear();
-            foreach (DeRailObject go in queued)
+            // Not drawing any more, so these calls apply at once and queue nothing.
+            foreach (DeRailObject go in InQueue)
                 Subscribe(go);
+            InQueue.Clear();
 
-            queued = new List<DeRailObject>(OutQueue);
-            OutQueue.Clear();
-            foreach (DeRailObject go in queued)
+            foreach (DeRailObject go in OutQueue)
                 Unsubscribe(go);
+            OutQueue.Clear();
         }
 
         /// <summary>
