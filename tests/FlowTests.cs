@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -13,6 +14,7 @@ using DeRail_2D.Components.Threading;
 using DeRailGUI;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -27,6 +29,17 @@ namespace DALVEVIK.Tests
         {
             fixture.On(() => GUI.Current.SetFocus(button));
             fixture.Tap(Buttons.A);
+        }
+
+        /// <summary>
+        /// Only this frame holds the level left, so the garbage collector can take it once this returns.
+        /// </summary>
+        private WeakReference GoOnToTheNextLevel()
+        {
+            AdventureState level = fixture.On(() => AdventureState.Current);
+            Click("btnNextLevel");
+            WaitForLevel(level);
+            return new WeakReference(level);
         }
 
         private bool AmbiencePaused()
@@ -180,10 +193,12 @@ namespace DALVEVIK.Tests
                 Assert.True(Heard("ChargeBounce"));
 
                 fixture.Until(() => GUI.Current.Name == "LevelEnd", 90);
-                AdventureState level = fixture.On(() => AdventureState.Current);
-                Click("btnNextLevel");
-                WaitForLevel(level);
+                WeakReference left = GoOnToTheNextLevel();
+                fixture.Until(() => { GC.Collect(); return !left.IsAlive; }); // the level left is collected
+                GC.WaitForPendingFinalizers(); // and its finaliser unloads its content
                 Assert.Equal("Level8", fixture.On(() => GameState.Current.Name));
+                foreach (string bar in new[] { "ProgressBG", "Progress", "ProgressOverlay" })
+                    Assert.False(fixture.On(() => GameFixture.Field<Texture2D>(AdventureState.Current, bar).IsDisposed));
                 fixture.Until(() => GUI.Current.Name == "Highscore", 90);
                 Assert.False(fixture.On(() => GUI.Current.GetControl("lblBuy").Visible));
                 fixture.Tap(Buttons.B);

@@ -109,10 +109,6 @@ namespace DALVEVIK.GameStates
                 }
                 else
                 {
-                    if (bgTexture != null)
-                    {
-                        bgTexture.Dispose();
-                    }
                     BGOffset = new Vector2(Demo.Current.ViewPort.View.Width / 2 - value.Width /2, Demo.Current.ViewPort.View.Height / 2 - value.Height / 2);
                     bgTexture = value;
                 }
@@ -547,19 +543,13 @@ namespace DALVEVIK.GameStates
         }
 
         /// <summary>
-        /// Only the background and progress bar textures are disposed here. The static tilesets and
-        /// render target stay for the next level.
+        /// The background and progress bar textures are let go here, not disposed: the game's content
+        /// manager owns them and hands them to the next level. The static tilesets and render target
+        /// stay for the next level.
         /// </summary>
         protected override void UnloadContent()
         {
-            if (bgTexture != null)
-            {
-                bgTexture.Dispose();
-                bgTexture = null;
-            }
-            Progress.Dispose();
-            ProgressBG.Dispose();
-            ProgressOverlay.Dispose();
+            bgTexture = null;
             Progress = null;
             ProgressBG = null;
             ProgressOverlay = null;
