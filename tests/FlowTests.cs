@@ -32,12 +32,23 @@ namespace DALVEVIK.Tests
         }
 
         /// <summary>
+        /// Leaves the level through the button, then waits until the garbage collector has taken the
+        /// level left and its finaliser has unloaded its content.
+        /// </summary>
+        private void LeaveTheLevelUntilItIsCollected(string button)
+        {
+            WeakReference left = LeaveTheLevel(button);
+            fixture.Until(() => { GC.Collect(); return !left.IsAlive; });
+            GC.WaitForPendingFinalizers();
+        }
+
+        /// <summary>
         /// Only this frame holds the level left, so the garbage collector can take it once this returns.
         /// </summary>
-        private WeakReference GoOnToTheNextLevel()
+        private WeakReference LeaveTheLevel(string button)
         {
             AdventureState level = fixture.On(() => AdventureState.Current);
-            Click("btnNextLevel");
+            Click(button);
             WaitForLevel(level);
             return new WeakReference(level);
         }
@@ -176,6 +187,11 @@ namespace DALVEVIK.Tests
         public void TrialModeEndsTheStoryAfterTheSeventhLevelWithTheBuyPrompt()
         {
             StartLevel(6);
+            fixture.Until(() => AdventureState.Current.BGTexture != null); // the pace's BGTexture(Dusk)
+            fixture.Tap(Buttons.Start);
+            LeaveTheLevelUntilItIsCollected("btnRestart");
+            fixture.Until(() => AdventureState.Current.BGTexture != null);
+            Assert.False(fixture.On(() => AdventureState.Current.BGTexture.IsDisposed));
             fixture.Until(() => GUI.Current.Name == "Highscore", 90);
             Assert.True(fixture.On(() => GUI.Current.GetControl("lblBuy").Visible));
             fixture.Tap(Buttons.B);
@@ -193,9 +209,7 @@ namespace DALVEVIK.Tests
                 Assert.True(Heard("ChargeBounce"));
 
                 fixture.Until(() => GUI.Current.Name == "LevelEnd", 90);
-                WeakReference left = GoOnToTheNextLevel();
-                fixture.Until(() => { GC.Collect(); return !left.IsAlive; }); // the level left is collected
-                GC.WaitForPendingFinalizers(); // and its finaliser unloads its content
+                LeaveTheLevelUntilItIsCollected("btnNextLevel");
                 Assert.Equal("Level8", fixture.On(() => GameState.Current.Name));
                 foreach (string bar in new[] { "ProgressBG", "Progress", "ProgressOverlay" })
                     Assert.False(fixture.On(() => GameFixture.Field<Texture2D>(AdventureState.Current, bar).IsDisposed));
