@@ -77,10 +77,8 @@ namespace DALVEVIK.Tests
             fixture.Tap(Buttons.Start); // Start again resumes too
             Assert.Equal("HUD", fixture.Gui);
 
-            AdventureState level = fixture.On(() => AdventureState.Current);
             fixture.Tap(Buttons.Start);
-            Click("btnRestart");
-            WaitForLevel(level);
+            LeaveTheLevel("btnRestart");
             Assert.Equal("Level1", fixture.On(() => GameState.Current.Name));
 
             fixture.Tap(Buttons.Start);
@@ -109,9 +107,7 @@ namespace DALVEVIK.Tests
             fixture.Tap(Buttons.A); // No
             Assert.Equal("LevelEnd", fixture.Gui);
 
-            AdventureState level = fixture.On(() => AdventureState.Current);
-            Click("btnRestart");
-            WaitForLevel(level);
+            LeaveTheLevel("btnRestart");
             Assert.Equal("Level1", fixture.On(() => GameState.Current.Name));
             Assert.Equal(0, fixture.On(() => PlaySession.Current.TotalPoints)); // a new session
 
