@@ -69,9 +69,7 @@ namespace DeRailGUI
                 if (boundstexture == null && GraphicsDevice != null)
                 {
                     boundstexture = new Texture2D(GraphicsDevice, 1, 1);
-                    // The single pixel is filled with CornflowerBlue rather than white, so
-                    // anything drawn with it is tinted that colour.
-                    boundstexture.SetData(new Color[] { Color.CornflowerBlue });
+                    boundstexture.SetData(new Color[] { Color.White });
                 }
                 return GUI.boundstexture;
             }
@@ -166,6 +164,8 @@ namespace DeRailGUI
             {
                 return false;
             }
+            // GUIs are known by name, so the GUI registered under this name is the one removed.
+            gui = GUIsByName[gui.Name];
             // Clears Current first if this GUI is the one shown, so Current never points at a GUI
             // that is no longer registered.
             DeactivateGUI(gui);
@@ -272,9 +272,9 @@ namespace DeRailGUI
         {
             get
             {
-                // FocusIndex can be past the end after the list shrinks, or when it is empty; null
-                // is returned instead of throwing.
-                if (FocusList.Count > FocusIndex)
+                // FocusIndex can be past the end after the list shrinks, or when it is empty, or -1
+                // when the saved focus name is not in FocusList; null is returned instead of throwing.
+                if (FocusIndex >= 0 && FocusList.Count > FocusIndex)
                 {
                     return FocusList[FocusIndex];
                 }
@@ -769,8 +769,10 @@ namespace DeRailGUI
             for (int i = 0; i < count; i++)
             {
                 // Added through AddControl, so a control whose name is already used by an earlier
-                // control is dropped.
-                this.AddControl(Serializer.DeserializeControl(reader));
+                // control is dropped, as is one that fails to load.
+                GUIControl control = Serializer.DeserializeControl(reader);
+                if (control != null)
+                    this.AddControl(control);
             }
         }
         #endregion

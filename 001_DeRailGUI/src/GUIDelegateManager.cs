@@ -27,12 +27,13 @@ namespace DeRailGUI
 				return false;
 
 			// The first delegate under a name wins; later ones are refused. The same delegate
-			// under a second name throws from Keys.Add.
+			// under a second name is found by both names and keeps its first name.
 			if (Delegates.ContainsKey(name))
 				return false;
 
 			Delegates.Add(name, guidelegate);
-			Keys.Add(guidelegate, name);
+			if (!Keys.ContainsKey(guidelegate))
+				Keys.Add(guidelegate, name);
 
 			return true;
 		}
@@ -82,7 +83,8 @@ namespace DeRailGUI
 				return false;
 
 			GUIDelegates.Add(name, guidelegate);
-			GUIKeys.Add(guidelegate, name);
+			if (!GUIKeys.ContainsKey(guidelegate))
+				GUIKeys.Add(guidelegate, name);
 
 			return true;
 		}

@@ -196,8 +196,12 @@ namespace DeRailGUI
 
 		public static void LoadGUILibrary()
 		{
-			// Unlike the single-GUI loaders, this does not set up default types when none are
-			// registered.
+			// Like the single-GUI loaders, the default types are set up when none are registered.
+			if (SupportedTypes.Count == 0)
+			{
+				SetupDefaultTypes();
+			}
+
 			XmlSerializer serializer = new XmlSerializer(typeof (GUILibrary), SupportedTypes.ToArray());
 
 			FileStream file = null;

@@ -166,7 +166,7 @@ namespace DeRailGUI.Controls
 					return Sprite.Name;
 				return "";
 			}
-			// Unlike SpriteID, this setter does not rebuild the bounds.
+			// Like SpriteID, a change makes the bounds be rebuilt, here on their next read.
 			set
 			{
 				if (!String.IsNullOrEmpty(value))
@@ -178,6 +178,7 @@ namespace DeRailGUI.Controls
 				{
 					Sprite = null;
 				}
+				calculatedbounds = false;
 			}
 		}
 		#endregion
@@ -550,8 +551,10 @@ namespace DeRailGUI.Controls
 			int count = reader.ReadInt32();
 			for (int i = 0; i < count; i++)
 			{
-				// A child that fails to load is added as null.
-				AddControl(Serializer.DeserializeControl(reader));
+				// A child that fails to load is left out.
+				GUIControl control = Serializer.DeserializeControl(reader);
+				if (control != null)
+					AddControl(control);
 			}
 		}
 		#endregion
