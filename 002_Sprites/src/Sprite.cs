@@ -164,9 +164,8 @@ namespace Sprites
             // pipeline.
             if (string.IsNullOrEmpty(TextureName) || !File.Exists("Content/" + TextureName))
                 return false;
-            Stream stream = File.OpenRead("Content/" + TextureName);
-            Texture = Texture2D.FromStream(gd, stream);
-            stream.Close();
+            using (Stream stream = File.OpenRead("Content/" + TextureName))
+                Texture = Texture2D.FromStream(gd, stream);
             return true;
         }
 
@@ -397,15 +396,14 @@ namespace Sprites
             {
                 int orHeight = target.Height;
                 target.Height = (int)(target.Width * ratio);
-                // The centring value replaces target.Y rather than adding to it.
-                target.Y = (int)((orHeight - target.Height) * .5f);
+                target.Y += (int)((orHeight - target.Height) * .5f);
             }
             else if (ratio > 1.0f)
             {
                 ratio = (float)sourceRect.Width / (float)sourceRect.Height;
                 int orWidth = target.Width;
                 target.Width = (int)(target.Height * ratio);
-                target.X = (int)((orWidth - target.Width) * .5f);
+                target.X += (int)((orWidth - target.Width) * .5f);
             }
             spriteBatch.Draw(Texture, target, sourceRect, Color.White);      
         }
@@ -452,14 +450,16 @@ namespace Sprites
                 source.Y = animation_ref.Origin * (SpriteSize.Y + Separation.Y);
                 source.X = frame * (SpriteSize.X + Separation.X);
             }
-            // Near the top or left edge, the source is shifted by how much the anchor lies inside
-            // the edge, and the draw position is shifted to match.
+            // Near the top or left edge, the source is shifted and shrunk by how much the anchor lies
+            // inside the edge, and the draw position is shifted to match.
             if (position.X < Offset.X)
             {
+                size.X -= Offset.X - position.X;
                 sourceOffset.X += Offset.X - position.X;
             }
             if (position.Y < Offset.Y)
             {
+                size.Y -= Offset.Y - position.Y;
                 sourceOffset.Y += Offset.Y - position.Y;
             }
 

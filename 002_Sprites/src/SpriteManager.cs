@@ -76,10 +76,11 @@ namespace Sprites
         {
             if (SpritesMutex.WaitOne(100))
             {
-                // Removal is keyed on the name, so the list and the map stay in step.
+                // Removal is keyed on the name, so the list and the map stay in step: the sprite
+                // registered under the name is the one removed.
                 if (SpritesByName.ContainsKey(sprite.Name))
                 {
-                    Sprites.Remove(sprite);
+                    Sprites.Remove(SpritesByName[sprite.Name]);
                     SpritesByName.Remove(sprite.Name);
                 }
                 SpritesMutex.Set();
@@ -128,10 +129,11 @@ namespace Sprites
             {
                 if (SpritesByName.ContainsKey(name))
                 {
-                    // Released before the lookup; returns null on a missing name or a lock
+                    // Looked up before the release; returns null on a missing name or a lock
                     // timeout.
+                    Sprite sprite = SpritesByName[name];
                     SpritesMutex.Set();
-                    return SpritesByName[name];
+                    return sprite;
                 }
                 SpritesMutex.Set();
             }
@@ -144,7 +146,11 @@ namespace Sprites
         public List<Sprite> GetSprites()
         {
             List<Sprite> sprites = new List<Sprite>(Sprites.Count);
-            sprites.AddRange(Sprites);
+            if (SpritesMutex.WaitOne(100))
+            {
+                sprites.AddRange(Sprites);
+                SpritesMutex.Set();
+            }
             return sprites;
         }
 
@@ -166,7 +172,7 @@ namespace Sprites
             // path.
             if (!folder.EndsWith("/"))
                 folder += "/";
-            foreach (Sprite sp in Sprites)
+            foreach (Sprite sp in GetSprites())
             {
                 // Each sprite is written to "<folder>/<Name>.compsprite", the pattern the folder
                 // loaders scan for.
