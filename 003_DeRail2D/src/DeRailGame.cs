@@ -275,18 +275,17 @@ namespace DeRail_2D
             // update's visibility.
             PrevGuideVisible = Guide.IsVisible;
 
-            // Dequeues only after the action succeeds; an action that throws stays at the head and
-            // is retried on the next update, blocking the ones after it.
+            // Dequeued before it runs, so an action that throws is reported and does not block the
+            // ones after it.
             if (!Guide.IsVisible && GuideActions.Count > 0)
             {
                 try
                 {
-                    GuideActions.Peek().Invoke();
-                    GuideActions.Dequeue();
+                    GuideActions.Dequeue().Invoke();
                 }
                 catch (Exception exc)
                 {
-
+                    Console.WriteLine(exc.Message);
                 }
             } //if
 

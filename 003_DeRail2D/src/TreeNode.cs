@@ -23,7 +23,6 @@ namespace DeRail_2D
 
         public int ID;
         public Rectangle Bounds;
-        private int update_it;
         private int remove_it;
         public static int NextID = 0;
 
@@ -148,8 +147,8 @@ namespace DeRail_2D
                 }
                 else
                 {
-                    // A root node has no ParentNode, so this branch needs a parent to exist.
-                    ParentNode.UpdateObjectPos(DeRailObject);
+                    // The root has no ParentNode and passes the object to its own children.
+                    (ParentNode ?? this).UpdateObjectPos(DeRailObject);
                 }
             }
         }
@@ -192,9 +191,9 @@ namespace DeRail_2D
                 // If this node is a "node" as opposed to a leaf, we need to call this function again on all the subnodes
                 if (SubNodes.Count == 8)
                 {
-                    // The loop counter is a field, so this method must not be entered again on the
-                    // same node while the loop runs.
-                    update_it = 0;
+                    // The loop counter is local, so a child that splits and hands an object back up
+                    // to this node does not cut this loop short.
+                    int update_it = 0;
                     while (update_it < SubNodes.Count)
                     {
                         SubNodes[update_it].UpdateObjectPos(obj, false);
@@ -236,7 +235,7 @@ namespace DeRail_2D
             // This is important, we need to make sure it removes the object from its current node, because its in motion
             if (SubNodes.Count == 8)
             {
-                // Uses a shared field counter like update_it, so this method must not be entered
+                // Uses a shared field counter, so this method must not be entered
                 // again on the same node while it runs.
                 remove_it = 0;
                 while(remove_it < SubNodes.Count)
@@ -376,8 +375,9 @@ namespace DeRail_2D
 
         public void GetObjects(ref Rectangle View, ref List<DeRailObject> objects)
         {
-            // A node fully inside the view adds only its own Objects, not those of its children.
-            if (View.Contains(Bounds))
+            // A leaf fully inside the view adds its Objects; a split node leaves that to its
+            // children.
+            if (View.Contains(Bounds) && SubNodes.Count == 0)
             {
                 AddAll(ref objects);
                 return;
@@ -406,13 +406,13 @@ namespace DeRail_2D
             if (radius <= Dimensions.X) return GetSurrounding();
 
             // For example, radius 250 on a 100 wide node gives totalsize 2. The scan starts two
-            // node sizes up and left of Center and samples a 2x2 grid.
+            // node sizes up and left of Center and samples a 5x5 grid around it.
             var totalsize = (int)(radius / Dimensions.X);
             var min = Center - (Dimensions * totalsize);
 
-            for(var y = 0; y < totalsize; y++)
+            for(var y = 0; y <= totalsize * 2; y++)
             {
-                for(var x = 0; x < totalsize; x++)
+                for(var x = 0; x <= totalsize * 2; x++)
                 {
                     nodes.Add(GetNode(min + new Vector2(x * Dimensions.X, y * Dimensions.Y)));
                 }

@@ -106,7 +106,6 @@ namespace DeRail_2D.Components.GameStates
             // name stays in the registry.
             if (GameStates.ContainsKey(name))
                 throw new Exception("GameState with this name (\"" + name + "\") already exists.");
-            GameStates.Add(Name, this);
 
             DoneLoading = false;
             UpdateManagers = updatemanagers;
@@ -115,11 +114,12 @@ namespace DeRail_2D.Components.GameStates
             QuickDrawManagers = new Dictionary<string, DrawManager>();
             QuickUpdateManagers = new Dictionary<string, UpdateManager>();
             // Managers with duplicate names in the given lists make Dictionary.Add throw here,
-            // midway through construction, after the state is already registered.
+            // midway through construction, before the state is registered.
             foreach (DrawManager manager in DrawManagers)
                 QuickDrawManagers.Add(manager.Name, manager);
             foreach (UpdateManager manager in UpdateManagers)
                 QuickUpdateManagers.Add(manager.Name, manager);
+            GameStates.Add(Name, this);
 
             // Sorting happens after the lookup tables are filled; update and draw run in sorted
             // list order.

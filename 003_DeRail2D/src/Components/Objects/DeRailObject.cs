@@ -143,15 +143,14 @@ namespace DeRail_2D.Components.Objects
         }
 
         /// <summary>
-        /// Sets an ID given from outside, such as one loaded from a file. NextOID is advanced only
-        /// when the ID equals it exactly, so a larger loaded ID can later be handed out again by
-        /// AssignOID.
+        /// Sets an ID given from outside, such as one loaded from a file. NextOID is advanced past
+        /// it, so AssignOID never hands the same ID out again.
         /// </summary>
         public bool AssignOID(int oid)
         {
             OID = oid;
-            if (OID == NextOID)
-                NextOID++;
+            if (OID >= NextOID)
+                NextOID = OID + 1;
             return true;
         }
 
@@ -268,10 +267,10 @@ namespace DeRail_2D.Components.Objects
             if (onSlope)
             {
                 // The object stays on the slope only while its velocity is almost parallel to the
-                // saved slope direction, in either sense. The absolute dot product is below 0.95
-                // once the angle is past about 18 degrees. A zero velocity gives a dot of 0 and
-                // also leaves the slope.
-                float dot = Vector2.Dot(slopeDirection, newVelocity);
+                // saved slope direction, in either sense. The absolute dot product of the two
+                // directions is below 0.95 once the angle is past about 18 degrees. A zero velocity
+                // gives a dot of 0 and also leaves the slope.
+                float dot = newVelocity == Vector2.Zero ? 0 : Vector2.Dot(slopeDirection, Vector2.Normalize(newVelocity));
                 if (dot < 0) dot *= -1;
                 if (dot < 0.95f)
                 {
@@ -434,7 +433,7 @@ namespace DeRail_2D.Components.Objects
                     if (newPos.Y > proj.Y) //Straight Up
                     {
                         newPos = proj - new Vector2(0, BoundingSphere.Radius);
-                        if (newVelocity.X < 0)
+                        if (newVelocity.X > 0)
                             newVelocity = SlopeDir * newVelocity.Length() * -0.9f + gravvel;
                         else
                             newVelocity = SlopeDir * newVelocity.Length() + gravvel;

@@ -67,7 +67,8 @@ namespace DeRail_2D.Components.Objects
             // of objects.
             if (Objects.Contains(go)) return;
             Objects.Add(go);
-            this.ObjectTree.UpdateObjectPos(go);
+            if (ObjectTree != null)
+                this.ObjectTree.UpdateObjectPos(go);
             go.Register(this);
         }
         /// <summary>
@@ -106,7 +107,8 @@ namespace DeRail_2D.Components.Objects
                 go.UnRegister();
             }
             Objects.Clear();
-            ObjectTree.Flush();
+            if (ObjectTree != null)
+                ObjectTree.Flush();
         }
 
         /// <summary>

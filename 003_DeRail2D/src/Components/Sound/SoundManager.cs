@@ -61,7 +61,8 @@ namespace DeRail_2D.Components.Sound
                         if (Playing[i].Looped)
                         {
                             // A stopped cue cannot be played again, so looping takes a new cue
-                            // from the sound bank.
+                            // from the sound bank; the stopped one is disposed.
+                            Playing[i].Cue.Dispose();
                             Playing[i].Cue = SoundBank.GetCue(Playing[i].Name);
                             Playing[i].Cue.Play();
                         }
@@ -105,7 +106,8 @@ namespace DeRail_2D.Components.Sound
         #region Class Methods
         protected bool pExists(String name)
         {
-            return SoundBank.GetCue(name) != null;
+            using (Cue cue = SoundBank.GetCue(name))
+                return cue != null;
         }
 
         protected bool pPlayCue(String name, Object owner, bool looped, bool pausable)

@@ -53,24 +53,28 @@ namespace DeRail_2D.Components.Threading
         protected void SetSuitableAffinity()
         {
             //Lock this Thread to its suitable core
-            if (CoreThreads == null)
-            {
-                // This table is built lazily and is shared by all workers without a lock.
-                CoreThreads = new Dictionary<int, int>(0);
-                for (int i = 0; i < AvailableCores.Length; i++)
-                    CoreThreads.Add(AvailableCores[i], 0);
-            }
-            int min = Int32.MaxValue;
             int minCore = AvailableCores[0];
-            // The core with the lowest count is picked, and ties go to the earliest one in the
-            // list. The counts are never increased here, so every worker picks the first core.
-            for (int i = 0; i < AvailableCores.Length; i++)
+            // The table is shared by all workers, so it is built and counted under a lock.
+            lock (AvailableCores)
             {
-                if (CoreThreads[AvailableCores[i]] < min)
+                if (CoreThreads == null)
                 {
-                    min = CoreThreads[AvailableCores[i]];
-                    minCore = AvailableCores[i];
+                    CoreThreads = new Dictionary<int, int>(0);
+                    for (int i = 0; i < AvailableCores.Length; i++)
+                        CoreThreads.Add(AvailableCores[i], 0);
                 }
+                int min = Int32.MaxValue;
+                // The core with the lowest count is picked, and ties go to the earliest one in the
+                // list. Its count goes up, so the next worker picks another core.
+                for (int i = 0; i < AvailableCores.Length; i++)
+                {
+                    if (CoreThreads[AvailableCores[i]] < min)
+                    {
+                        min = CoreThreads[AvailableCores[i]];
+                        minCore = AvailableCores[i];
+                    }
+                }
+                CoreThreads[minCore]++;
             }
 #if XBOX
             Thread.CurrentThread.SetProcessorAffinity(new int[] { minCore });

@@ -73,8 +73,9 @@ namespace DeRail_2D.Components.Update
         {
             if (!Updating)
             {
-                // Clears UpdateManager even when the object was not subscribed here.
-                Subscribers.Remove(go);
+                // An object subscribed to another manager keeps its UpdateManager.
+                if (!Subscribers.Remove(go))
+                    return false;
                 go.UpdateManager = null;
                 return true;
             }
@@ -113,9 +114,9 @@ namespace DeRail_2D.Components.Update
             int count = InQueue.Count;
             for (int i = 0; i < count; i++)
             {
-                // A duplicate subscribe returns false, so that entry stays in InQueue and is tried
-                // again after every update.
-                if (Subscribe(InQueue[i]))
+                // A duplicate subscribe returns false, but the object is subscribed all the same,
+                // so the entry leaves InQueue either way.
+                if (Subscribe(InQueue[i]) || Subscribers.Contains(InQueue[i]))
                 {
                     InQueue.RemoveAt(i);
                     i--;
@@ -126,7 +127,7 @@ namespace DeRail_2D.Components.Update
             count = OutQueue.Count;
             for (int i = 0; i < count; i++)
             {
-                if (Unsubscribe(OutQueue[i]))
+                if (Unsubscribe(OutQueue[i]) || !Subscribers.Contains(OutQueue[i]))
                 {
                     OutQueue.RemoveAt(i);
                     i--;

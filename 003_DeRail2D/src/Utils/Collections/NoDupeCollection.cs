@@ -72,10 +72,9 @@ namespace DeRail_2D.Utils.Collections
             {
                 if (KeyedItems.ContainsKey(((IHasKey)item).UniqueKey))
                 {
+                    // The item stored under the key is the one taken out of the list.
+                    Items.Remove(KeyedItems[((IHasKey)item).UniqueKey]);
                     KeyedItems.Remove(((IHasKey)item).UniqueKey);
-                    // The list removal uses the item's equality, not its key, so an item that only
-                    // shares the key may leave the list entry in place.
-                    Items.Remove(item);
                 } //if
             }
             else

@@ -41,11 +41,10 @@ namespace DeRail_2D.Utils.Settings
 
         public static List<string[]> ReadSettingsFile(string filename)
         {
-            // An empty name returns null, and FillObjectWithSettings then fails when it loops over
-            // the result.
-            if (filename == "") return null;
-
             var settings = new List<string[]>();
+
+            // An empty name gives no settings.
+            if (filename == "") return settings;
 
             Stream fs = null;
             StreamReader sr = null;
@@ -84,7 +83,8 @@ namespace DeRail_2D.Utils.Settings
                         s[i] = s[i].Trim().Replace("\"", "");
                     }
 
-                    if (tocontinue)
+                    // A continuation needs a previous line; a first line that is indented stands alone.
+                    if (tocontinue && settings.Count() > 0)
                     {
                         // Concat our line with the previous line, so we can handle our continue stuffs
                         string[] newline = settings[settings.Count() - 1].Concat(s).ToArray();

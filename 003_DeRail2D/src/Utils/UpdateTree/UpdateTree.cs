@@ -96,6 +96,7 @@ namespace DeRail_2D.Utils.UpdateTree
             // Only measured after the wait loop, so it includes worker time rather than just the
             // time to start the nodes.
             UpdateTime = (float)(DateTime.Now - UpdateStart).TotalMilliseconds;
+            Updating = false;
         }
     }
 }

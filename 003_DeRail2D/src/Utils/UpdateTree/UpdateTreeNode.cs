@@ -156,7 +156,7 @@ namespace DeRail_2D.Utils.UpdateTree
             if (Root)
                 CreateChildren();
             else
-                Tree.NumberOfNodes++;
+                Interlocked.Increment(ref Tree.NumberOfNodes);
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace DeRail_2D.Utils.UpdateTree
             ChildrenMutex.WaitOne();
             // The node stops being a leaf and stops counting, and its five new children count
             // instead, so the net change is +4.
-            Tree.NumberOfNodes--;
+            Interlocked.Decrement(ref Tree.NumberOfNodes);
             Leaf = false;
             for (int i = 0; i < 5; i++)
             {
@@ -246,15 +246,16 @@ namespace DeRail_2D.Utils.UpdateTree
         /// <param name="go">The DeRailObject that was added</param>
         public void AddObject(DeRailObject go)
         {
-           
+            // Spins until this leaf's worker task finishes, so the list is not changed while it is
+            // being iterated, and a split made by that task is seen by the check below.
+            while (Updating)
+                Thread.Sleep(0);
            if(Leaf)
            {
-                // Spins until this leaf's worker task finishes, so the list is not changed while
-                // it is being iterated.
-                while (Updating)
-                    Thread.Sleep(0);
                 ObjectsMutex.WaitOne();
                 Objects.Add(go);
+                // The root maps the object to this leaf, so RemoveObject through the root finds it.
+                RegisterObjectNode(go.OID, this);
                 ObjectsMutex.Set();
                if (ShouldCreateChildren())
 			   {
@@ -367,11 +368,14 @@ namespace DeRail_2D.Utils.UpdateTree
             else
             {
                 // Entries are overwritten, so an object id maps to the last node that registered
-                // it.
-                if (NodesForOID.ContainsKey(oid))
-                    NodesForOID[oid] = node;
-                else
-                    NodesForOID.Add(oid, node);
+                // it. Leaves split on worker threads register too, so the map is locked.
+                lock (NodesForOID)
+                {
+                    if (NodesForOID.ContainsKey(oid))
+                        NodesForOID[oid] = node;
+                    else
+                        NodesForOID.Add(oid, node);
+                }
             }
         }
         
@@ -391,8 +395,9 @@ namespace DeRail_2D.Utils.UpdateTree
             {
                 // An entry is removed only if it still points at this node, so a stale removal
                 // cannot drop a newer mapping.
-                if (NodesForOID.ContainsKey(oid) && NodesForOID[oid] == node)
-                    NodesForOID.Remove(oid);
+                lock (NodesForOID)
+                    if (NodesForOID.ContainsKey(oid) && NodesForOID[oid] == node)
+                        NodesForOID.Remove(oid);
             }
         }
         

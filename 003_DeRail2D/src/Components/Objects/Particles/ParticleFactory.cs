@@ -145,9 +145,9 @@ namespace DeRail_2D.Components.Objects.Particles
             if (instances > BatchSize)
                 instances = BatchSize;
 
-            // Integer division; e.g. 4 values per instance and 4 per pixel gives 1 texel per
-            // instance. If it comes out 0 the divisions below fail.
-            int valuespertexel = (int)((float)valuesperinstance / (float)valuesperpixel);
+            // Rounded up; e.g. 4 values per instance and 4 per pixel gives 1 texel per instance, and
+            // 6 values at 4 per pixel give 2.
+            int valuespertexel = (int)Math.Ceiling((float)valuesperinstance / (float)valuesperpixel);
             // Rounded up below, e.g. 100 instances with 1 texel each give 100 clusters.
             float clusters = (float)instances / (float)valuespertexel;
 
