@@ -112,8 +112,11 @@ namespace Tilesets
             else
             {
                 // Only this node's bounds grow. Existing children keep their old rectangles, so a
-                // tile outside them is stored here but not below.
+                // tile outside them is stored here but not below; a node that has children hands
+                // the tile to those it touches, as an insert without expand does.
                 Rectangle = Rectangle.Union(Rectangle, rect);
+                if (!Leaf)
+                    return Insert(tile, considerbirth, false);
                 Tiles.Add(tile);
                 if (considerbirth)
                     ConsiderBirth();

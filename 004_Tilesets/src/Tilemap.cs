@@ -277,9 +277,9 @@ namespace Tilesets
         }
         /// <summary>
         /// Converts a world position to the layer's grid cell by snapping down. Negative
-        /// coordinates step one more cell to the negative side, because the int cast truncates
-        /// toward zero. With a grid of 16, x = -5 gives (0 - 1) * 16 = -16, but an exact multiple
-        /// such as -16 gives -32. The layer index is not checked.
+        /// coordinates are floored, since the int cast truncates toward zero. With a grid of 16,
+        /// x = -5 gives -16, and an exact multiple such as -16 stays -16. The layer index is not
+        /// checked.
         /// </summary>
         public void setTile(int layer, int tile, Vector2 tileposition)
         {
@@ -287,7 +287,7 @@ namespace Tilesets
 
             if (tileposition.X < 0)
             {
-                tileposition.X = ((int)(tileposition.X / TileLayers[layer].Grid.X) - 1) * (int)TileLayers[layer].Grid.X;
+                tileposition.X = (int)Math.Floor(tileposition.X / TileLayers[layer].Grid.X) * (int)TileLayers[layer].Grid.X;
             }
             else
             {
@@ -295,7 +295,7 @@ namespace Tilesets
             }
             if (tileposition.Y < 0)
             {
-                tileposition.Y = ((int)(tileposition.Y / TileLayers[layer].Grid.Y) - 1) * (int)TileLayers[layer].Grid.Y;
+                tileposition.Y = (int)Math.Floor(tileposition.Y / TileLayers[layer].Grid.Y) * (int)TileLayers[layer].Grid.Y;
             }
             else
             {
@@ -320,7 +320,7 @@ namespace Tilesets
 
             if (placeposition.X < 0)
             {
-                placeposition.X = ((int)(placeposition.X / TileLayers[layer].Grid.X) - 1) * (int)TileLayers[layer].Grid.X;
+                placeposition.X = (int)Math.Floor(placeposition.X / TileLayers[layer].Grid.X) * (int)TileLayers[layer].Grid.X;
             }
             else
             {
@@ -328,7 +328,7 @@ namespace Tilesets
             }
             if (placeposition.Y < 0)
             {
-                placeposition.Y = ((int)(placeposition.Y / TileLayers[layer].Grid.Y) - 1) * (int)TileLayers[layer].Grid.Y;
+                placeposition.Y = (int)Math.Floor(placeposition.Y / TileLayers[layer].Grid.Y) * (int)TileLayers[layer].Grid.Y;
             }
             else
             {

@@ -49,12 +49,11 @@ namespace Tilesets
         /// </summary>
         public Vector2 Dimensions         
         {
-            // Computed once, the first time a texture is present. Changing TileSize or Texture
-            // later does not recompute it. The result can be fractional, for example 200/16 =
-            // 12.5.
+            // Computed from the current texture and TileSize on every read. The result can be
+            // fractional, for example 200/16 = 12.5.
             get
             {
-                if(dimensions.X == 0 && Texture != null)
+                if(Texture != null)
                 {
                     dimensions = new Vector2(Texture.Width, Texture.Height) / TileSize;                    
                 }
@@ -138,10 +137,11 @@ namespace Tilesets
             Vector2 dimensions = Dimensions;
             tileposition.X = (int)(tileposition.X / TileSize.X);
             tileposition.Y = (int)(tileposition.Y / TileSize.Y);
-            if (tileposition.X >= dimensions.X || tileposition.Y >= dimensions.Y)
+            // Only whole columns and rows count, as in MaxTileID and TilePosition.
+            if (tileposition.X >= (int)dimensions.X || tileposition.Y >= (int)dimensions.Y)
                 return 0;
 
-            return (int)((tileposition.Y * Dimensions.X) + tileposition.X);
+            return (int)((tileposition.Y * (int)dimensions.X) + tileposition.X);
         }
         /// <summary>
         /// Gets the position of the tileset texture with the specified tile ID.
@@ -170,12 +170,12 @@ namespace Tilesets
         public void DrawTile(Rectangle view, Vector2 position, int tile, SpriteBatch spritebatch)
         {
             Vector2 dimensions = Dimensions;
-            // MaxTileID itself passes this check, even though it is one past the last cell. For
-            // example, on a 10x10 sheet, ID 100 maps to row 10, which is off the texture.
-            if (tile > MaxTileID)
+            // MaxTileID is one past the last cell: on a 10x10 sheet, ID 100 would map to row 10,
+            // which is off the texture. Rows and columns count whole tiles, as in TilePosition.
+            if (tile >= MaxTileID)
                 return;
-            int row = (int)(tile / dimensions.X);
-            int column = (int)(tile - row * dimensions.X);
+            int row = tile / (int)dimensions.X;
+            int column = tile - row * (int)dimensions.X;
             Vector2 tileposition = new Vector2(column, row) * TileSize;
             Vector2 difference = Vector2.Zero;
             // The destination is exactly one tile at the given position. No culling happens
