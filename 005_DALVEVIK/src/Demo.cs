@@ -130,9 +130,11 @@ namespace DALVEVIK
         public static void ChangeLevel(int level)
         {
             // The switch is deferred to PreUpdateLogic; setting the current level to -1 makes it
-            // differ from nextLevel so the switch always fires, even for the same level.
+            // differ from nextLevel so the switch always fires, even for the same level. A level
+            // without a settings entry leaves the current level as it is.
             nextLevel = level;
-            Session.PlaySession.Current.CurrentLevel = -1;
+            if (!String.IsNullOrEmpty(LevelSettings.GetLevel(level)))
+                Session.PlaySession.Current.CurrentLevel = -1;
             canChangeLevel = true;
         }
 
@@ -212,9 +214,7 @@ namespace DALVEVIK
         /// <param name="gameTime">The current time.</param>
         protected override void Update(GameTime gameTime)
         {
-            // ElapsedGameTime.Seconds is the whole-seconds component, so a frame shorter than one
-            // second passes 0.
-            SaveGame.SaveManager.Instance.Update(gameTime.ElapsedGameTime.Seconds);
+            SaveGame.SaveManager.Instance.Update((float)gameTime.ElapsedGameTime.TotalSeconds);
 
             if (!SaveGame.SaveManager.Instance.Loaded)
                 SaveGame.SaveManager.Instance.Load();

@@ -75,9 +75,9 @@ namespace DALVEVIK
             // Catch if there is an error.
             catch (Exception e)
             {
-                // Any failure while converting layers is swallowed; layers already converted stay
-                // in the result and wall trimming still runs.
-                e.Message.ToString();
+                // A failure while converting layers is reported; layers already converted stay in
+                // the result and wall trimming still runs.
+                Console.WriteLine("Problem extracting world objects: " + e.Message);
             }
 
             // Only world objects that still collide on all four sides are candidates for inner
@@ -147,7 +147,7 @@ namespace DALVEVIK
             // Catch if there is an error.
             catch (Exception e)
             {
-                e.Message.ToString();
+                Console.WriteLine("Problem spawning world objects: " + e.Message);
             }
         }
     }

@@ -172,8 +172,8 @@ namespace DALVEVIK
 
                 stream.Close();
                 Saving = false;
+                succes = true;
 
-                // Always returns false, even after a complete write.
                 return succes;
             }
 

@@ -199,7 +199,7 @@ namespace DALVEVIK.Enemies
                         }
 
                     }
-                    ((Cat)collider.Owner).damage(1);
+                    ((Cat)collider.Owner).damage(Damage);
                     if (onGround)
                     {
                         Velocity.X = 0;

@@ -284,9 +284,8 @@ namespace DALVEVIK.GameStates
                 {
                     try
                     {
-                        Stream sa = File.OpenRead(file);
-                        WOTs.Add((WOTileset)WOTSerializer.Deserialize(sa));
-                        sa.Close();
+                        using (Stream sa = File.OpenRead(file))
+                            WOTs.Add((WOTileset)WOTSerializer.Deserialize(sa));
                     }
                     catch (Exception e)
                     {

@@ -158,7 +158,7 @@ namespace DALVEVIK.Objects
 
         public Vector2 getDirection()
         {
-            Vector2 v = (Position - cat.Position);
+            Vector2 v = (Position - Cat.Current.Position);
             v.Normalize();
             return v;
         }

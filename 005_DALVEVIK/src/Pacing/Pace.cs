@@ -34,7 +34,15 @@ namespace DALVEVIK.Pacing
             int i = 0;
             while (!reader.EndOfStream)
             {
-                Ques.Add(PaceQue.Instanciate(reader.ReadLine()));
+                // A line that does not read as a cue, such as a blank one, is reported and left out.
+                string line = reader.ReadLine();
+                PaceQue que = PaceQue.Instanciate(line);
+                if (que == null)
+                {
+                    Console.WriteLine("Pace " + name + ": skipped line \"" + line + "\"");
+                    continue;
+                }
+                Ques.Add(que);
                 if (Ques[i] is LabelQue)
                 {
                     // A duplicate label name throws here, since Add rejects an existing key.

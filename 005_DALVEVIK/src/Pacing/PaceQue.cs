@@ -37,7 +37,8 @@ namespace DALVEVIK.Pacing
                 // Leaves only the argument text, with the parentheses and outer spaces removed.
                 s = s.Trim(new char[3] { '(', ')', ' ' });
 
-                instr = "DALVEVIK.Pacing." + Ques + "Que";
+                // The name may follow the colon after a space, as in the usage above.
+                instr = "DALVEVIK.Pacing." + Ques.Trim() + "Que";
 
                 Type t = Type.GetType(instr);
 

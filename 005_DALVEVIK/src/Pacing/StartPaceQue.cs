@@ -20,8 +20,13 @@ namespace DALVEVIK.Pacing
                 bool.TryParse(split[1], out Stack);
         }
 
+        /// <summary>
+        /// With Stack false, the named sequence replaces the running one instead of going on top.
+        /// </summary>
         public override void Execute()
         {
+            if (!Stack)
+                PaceMaker.Instance.Pop();
             PaceMaker.Instance.Push(PaceName);
         }
     }

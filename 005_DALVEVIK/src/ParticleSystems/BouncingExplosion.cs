@@ -73,6 +73,9 @@ namespace DALVEVIK.ParticleSystems
         /// </summary>
         public static void AddInstance(Vector2 position, float time, bool once)
         {
+            // Clear empties the pool until a new system fills it again; nothing is added then.
+            if (Instances.Count == 0)
+                return;
             Instances[NextInstance].Position = position;
             Instances[NextInstance].Once = once;
             Instances[NextInstance++].TimeLeft = time;

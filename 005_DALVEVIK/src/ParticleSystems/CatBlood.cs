@@ -57,8 +57,8 @@ namespace DALVEVIK.ParticleSystems
         }
 
         /// <summary>
-        /// Zeroes every emitter, then empties the pool. AddInstance has no slot to use until
-        /// another CatBlood is constructed.
+        /// Zeroes every emitter, then empties the pool. AddInstance has no slot to use, and adds
+        /// nothing, until another CatBlood is constructed.
         /// </summary>
         public static void Clear()
         {
@@ -78,6 +78,9 @@ namespace DALVEVIK.ParticleSystems
         /// </summary>
         public static void AddInstance(Vector2 position, float time, bool once)
         {
+            // Clear empties the pool until a new system fills it again; nothing is added then.
+            if (Instances.Count == 0)
+                return;
             Instances[NextInstance].Position = position;
             Instances[NextInstance].Once = once;
             Instances[NextInstance++].TimeLeft = time;

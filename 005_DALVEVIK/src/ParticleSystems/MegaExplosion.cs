@@ -86,6 +86,9 @@ namespace DALVEVIK.ParticleSystems
         /// <param name="once">Whether there should be one large explosion, instead of many small ones</param>
         public static void AddInstance(Vector2 position, float time, bool once)
         {
+            // Clear empties the pool until a new system fills it again; nothing is added then.
+            if (Instances.Count == 0)
+                return;
             //set the values to the explosion instance
             Instances[NextInstance].Position = position;
             Instances[NextInstance].Once = once;

@@ -45,14 +45,16 @@ namespace DALVEVIK.ParticleSystems
         {
             foreach (ParticleInstance i in Instances)
                 i.TimeLeft = 0;
-            // Empties the pool, so AddInstance will throw on an out-of-range index until a new
-            // MegaShockwave refills it.
+            // Empties the pool, so AddInstance adds nothing until a new MegaShockwave refills it.
             Instances.Clear();
             NextInstance = 0;
         }
 
         public static void AddInstance(Vector2 position, float time, bool once)
         {
+            // Clear empties the pool until a new system fills it again; nothing is added then.
+            if (Instances.Count == 0)
+                return;
             Instances[NextInstance].Position = position;
             Instances[NextInstance].Once = once;
             Instances[NextInstance++].TimeLeft = time;

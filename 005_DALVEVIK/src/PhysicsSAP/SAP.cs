@@ -64,13 +64,13 @@ namespace DALVEVIK.PhysicsSAP
                 // A side-only rectangle blocks only when rect1 crossed that side during this step.
                 // Any other overlap, such as jumping up through a Top-only platform from below, is
                 // ignored.
-                if (!rightCase && rect2.Collidable == CollidableSides.Left)
+                if (!leftCase && rect2.Collidable == CollidableSides.Left)
                     return false;
-                if (!leftCase && rect2.Collidable == CollidableSides.Right)
+                if (!rightCase && rect2.Collidable == CollidableSides.Right)
                     return false;
-                if (!upCase && rect2.Collidable == CollidableSides.Top)
+                if (!downCase && rect2.Collidable == CollidableSides.Top)
                     return false;
-                if (!downCase && rect2.Collidable == CollidableSides.Bottom)
+                if (!upCase && rect2.Collidable == CollidableSides.Bottom)
                     return false;
 
             }
@@ -173,7 +173,7 @@ namespace DALVEVIK.PhysicsSAP
                     }
                     rect1.collition(rect2, new Vector2(0, -verticalBump - signEpsilon), Vector2.Zero);
                     if (rect1.Type != null && !rect2.ignoreCollitionTypes.Contains(rect1.Type))
-                        rect2.collition(rect1, Vector2.Zero, new Vector2(0, verticalBump + signEpsilon));
+                        rect2.collition(rect1, Vector2.Zero, new Vector2(0, -verticalBump - signEpsilon));
 
                     if (rect2.Collidable == CollidableSides.Nothing || rect1.DoNotChangeSpeedAtCollition)
                         return false;

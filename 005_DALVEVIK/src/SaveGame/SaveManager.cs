@@ -96,9 +96,9 @@ namespace DALVEVIK.SaveGame
             {
                 if (StorageContainer != null && StorageContainer.StorageDevice.IsConnected)
                 {
-                    // OpenOrCreate does not truncate an existing file, so a shorter save can leave
-                    // old bytes after its end.
-                    SaveGame.Current.Save(StorageContainer.OpenFile("SaveGame.compsav", FileMode.OpenOrCreate));
+                    // Create truncates an existing file, so a shorter save leaves no old bytes after
+                    // its end.
+                    SaveGame.Current.Save(StorageContainer.OpenFile("SaveGame.compsav", FileMode.Create));
                 }
             }
             catch (Exception)

@@ -57,12 +57,11 @@ public static class CollitionDetSAP
         {
             foreach (int i in buckets)
             {
-                // Stops at the first id outside the grid, so later in-range buckets of the same
-                // rectangle are also skipped.
+                // Ids outside the grid are skipped; the rectangle still goes in its other buckets.
                 if (Buckets.ContainsKey(i))
                     Buckets[i].Add(s);
                 else //due to unknown reasons there are lines outside the boundaries
-                    break;
+                    continue;
             }
         }
 
@@ -139,7 +138,7 @@ public static class CollitionDetSAP
                 if (BucketsDynamic.ContainsKey(i))
                     BucketsDynamic[i].Add(s);
                 else //due to unknown reasons there are lines outside the boundaries
-                    break;
+                    continue;
             }
         }
         /// <summary>
@@ -339,13 +338,13 @@ public static class CollitionDetSAP
 			//Step 1:
 			//If the previous and current pos are more then 1 position's width/height apart
 			//calculate a middle position.
-			if(System.Math.Abs(System.Math.Abs(toTest.Center.X) - System.Math.Abs(toTest.Oldpos.X)) > toTest.HalfWidth ||
-				System.Math.Abs(System.Math.Abs(toTest.Center.Y) - System.Math.Abs(toTest.Oldpos.Y)) > toTest.HalfHeight)
+			if(System.Math.Abs(toTest.Center.X - toTest.Oldpos.X) > toTest.HalfWidth ||
+				System.Math.Abs(toTest.Center.Y - toTest.Oldpos.Y) > toTest.HalfHeight)
 			{
 				//Step 2:
 				//If the previous and current pos are more then 2 position's width/height apart
 				//don't calculate the middle. The character will be stuck in any case.
-				if(System.Math.Abs(System.Math.Abs(toTest.Center.X) - System.Math.Abs(toTest.Oldpos.X)) > toTest.HalfWidth * 2)
+				if(System.Math.Abs(toTest.Center.X - toTest.Oldpos.X) > toTest.HalfWidth * 2)
 				{
 					// Moves of more than a full width on X are skipped entirely, with no collision
 					// checks at all.

@@ -25,9 +25,9 @@ namespace DALVEVIK.StageElements
         public DALVEVIK.Settings.EnemySettings EnemySetting;
         /// <summary>
         /// A ring buffer of 20 pending spawn delays; more than 20 pending requests overwrite the
-        /// oldest.
+        /// oldest. Slots start empty (-3).
         /// </summary>
-        public float[] TimeToSpawn = new float[20];
+        public float[] TimeToSpawn = Enumerable.Repeat(-3f, 20).ToArray();
         public int NextIndex;
         public float SprayTime;
         private int QueueSize;
@@ -116,8 +116,8 @@ namespace DALVEVIK.StageElements
                     //The other one stays in place
                     for (int i = 0; i < Multiplier; i++)
                     {
-                        // A zero OutForce makes Normalize give NaN for this particle's velocity.
-                        particleSystem.AddParticle(Position + offset, Vector2.Normalize(this.OutForce) * EnemySpawnPoint.OutVelocity);
+                        // A zero OutForce has no direction, so that particle stays in place too.
+                        particleSystem.AddParticle(Position + offset, this.OutForce == Vector2.Zero ? Vector2.Zero : Vector2.Normalize(this.OutForce) * EnemySpawnPoint.OutVelocity);
                         particleSystem.AddParticle(Position + offset, Vector2.Zero);
                     }
                 }
@@ -126,8 +126,8 @@ namespace DALVEVIK.StageElements
             //Check the queque if we have any requests
             if (QueueSize > 0)
             {
-                //0 for the entire list
-                for (int i = 0; i < this.NextIndex; i++)
+                // The whole ring, since pending slots can lie past NextIndex once it has wrapped.
+                for (int i = 0; i < TimeToSpawn.Length; i++)
                 {
                     //-2 is the marker for empty querelements
                     if (TimeToSpawn[i] > -2)

@@ -21,7 +21,7 @@ namespace DALVEVIK.StageElements
             public const byte INNER = CollidableSides.None;
             public const byte OUTER = CollidableSides.None;
             public const byte NOBOUNCE = CollidableSides.None;
-            public const byte SINGLE = CollidableSides.Bottom;
+            public const byte SINGLE = CollidableSides.Top;
             public const byte NOCOLL = CollidableSides.Nothing;
             public const byte LADDER = CollidableSides.Nothing;
         }

@@ -280,9 +280,8 @@ namespace DALVEVIK.Weapons
                 // Velocity makes Normalize give NaN.
                 enemy.ExternalForces = Vector2.Normalize(Velocity)*Force + IgnoreDirectionForce;
             
-                // Clamp's top is Count, not Count-1, so a ForceLevel at or above the array length
-                // indexes past the end.
-                enemy.ExternalForces *= enemy.ForceAdjustment[(int)MathHelper.Clamp(ForceLevel, 0, enemy.ForceAdjustment.Count())];
+                // A ForceLevel past the end of the array takes its last entry.
+                enemy.ExternalForces *= enemy.ForceAdjustment[(int)MathHelper.Clamp(ForceLevel, 0, enemy.ForceAdjustment.Count() - 1)];
 
                 if (!enemy.FadeOut)
                 {
@@ -322,7 +321,7 @@ namespace DALVEVIK.Weapons
                             enemy2.HasControl = false;
                             enemy2.ExternalForces = Vector2.Normalize(Velocity) * Force + IgnoreDirectionForce;
                             enemy2.ExternalForces *= enemy2.ForceAdjustment[(int)MathHelper.Clamp(ForceLevel, 
-                                                                     0, enemy2.ForceAdjustment.Count())];
+                                                                     0, enemy2.ForceAdjustment.Count() - 1)];
                             // Zero damage still lets TakeDamage react to a hit by this weapon's
                             // name.
                             enemy2.TakeDamage(0, Name);

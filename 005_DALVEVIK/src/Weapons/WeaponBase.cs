@@ -334,11 +334,11 @@ namespace DALVEVIK.Weapons
                     {
                         SoundManager.PlayIfNotPlaying("FullBlaster", this,true,false);
                     }
-                    if (!SoundManager.IsPlaying("ChargeBounce", this, true))
+                    if (SoundManager.IsPlaying("ChargeBounce", this, true))
                     {
                         SoundManager.StopCue("ChargeBounce", this, AudioStopOptions.Immediate, false);
                     }
-                    if (!SoundManager.IsPlaying("ChargeGrenade", this, true))
+                    if (SoundManager.IsPlaying("ChargeGrenade", this, true))
                     {
                         SoundManager.StopCue("ChargeGrenade", this, AudioStopOptions.Immediate, false);
                     }
