@@ -1,14 +1,24 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
+using DALVEVIK.Settings;
 using DeRail_2D;
 using DeRail_2D.Components.Draw;
 using DeRail_2D.Components.GameStates;
 using DeRail_2D.Components.Objects;
 using DeRail_2D.Components.Objects.Particles.PointSpriteParticles;
 using DeRail_2D.Components.Objects.Particles.PointSpriteParticles.ParticleSystems;
+using DeRail_2D.Components.Physics;
 using DeRail_2D.Components.Threading;
 using DeRail_2D.Components.Update;
+using DeRail_2D.Utils.Settings;
+using DeRail_2D.Utils.UpdateTree;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Sprites;
+using Tilesets;
 using Xunit;
 
 namespace DALVEVIK.Tests
@@ -106,6 +116,8 @@ namespace DALVEVIK.Tests
             Rectangle left = new Rectangle(0, 0, 100, 100), farRight = new Rectangle(900, 400, 100, 100);
             Assert.Contains(boxes[0], tree.GetObjects(ref left));
             Assert.DoesNotContain(boxes[0], tree.GetObjects(ref farRight));
+            Rectangle all = new Rectangle(0, 0, 1024, 512); // holds the split root: its children answer
+            Assert.Contains(boxes[29], tree.GetObjects(ref all));
 
             Box moved = boxes[0];
             moved.Position = new Vector2(950, 450);
@@ -178,6 +190,164 @@ namespace DALVEVIK.Tests
             WorkerThread worker = new WorkerThread(WorkManager.Instance);
             worker.Stop();
             Assert.True(worker.Stopped);
+            // Each worker takes the core with the fewest workers.
+            Dictionary<int, int> cores = (Dictionary<int, int>)typeof(WorkerThread).GetProperty("CoreThreads", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.True(cores.Values.Sum() > WorkManager.Instance.HardwareThreads && cores.Values.Max() - cores.Values.Min() <= 1, string.Join(",", cores.Values));
+        }
+
+        [Fact]
+        public void TreeNodesHandOnObjectsAtTheirEdgesAndLookAroundOnAllSides()
+        {
+            RecordingDrawManager manager = new RecordingDrawManager("edges", 0);
+            System.Func<int, int, Box> add = null;
+            OctTree tree = null;
+            add = (x, y) => { Box box = new Box(x, y); manager.Subscribe(box); tree.UpdateObjectPos(box); return box; };
+
+            // The root splits while it holds a box whose position lies left of it.
+            tree = new OctTree(new Vector4(0, 1024, 512, 0));
+            Box edge = add(-5, 10);
+            for (int i = 0; i < 20; i++)
+                add(20 + 10 * i, 10);
+            Rectangle left = new Rectangle(0, 0, 20, 20);
+            Assert.Contains(edge, tree.GetObjects(ref left));
+
+            // The second top child splits on the box that straddles it and the third, while it
+            // holds a box placed in the first child: the third still gets the box.
+            tree = new OctTree(new Vector4(0, 1024, 512, 0));
+            add(250, 100);
+            for (int i = 0; i < 19; i++)
+                add(300 + 8 * i, 100);
+            add(900, 400);
+            Assert.Equal(8, tree.Root.SubNodes.Count);
+            Box straddling = add(508, 100);
+            Assert.Equal(8, tree.Root.SubNodes[1].SubNodes.Count);
+            Rectangle third = new Rectangle(514, 90, 4, 4);
+            Assert.Contains(straddling, tree.GetObjects(ref third));
+
+            // A radius of two and a half node widths reaches the node itself and its right neighbour.
+            TreeNode node = tree.Root.SubNodes[5];
+            List<TreeNode> around = node.GetInRadius(node.Center, node.Dimensions.X * 2.5f);
+            Assert.Contains(node, around);
+            Assert.Contains(tree.Root.SubNodes[6], around);
+        }
+
+        /// <summary>A box that stays where it is when updated.</summary>
+        private class StillBox : Box
+        {
+            public StillBox() : base(0, 0) { }
+            public override void UpdateLogic(float deltaTime) { }
+        }
+
+        [Fact]
+        public void TheUpdateTreeFinishesItsBatchAndRemovesWhatItHolds()
+        {
+            UpdateTree tree = new UpdateTree(1000f, UpdateTreeMode.ObjectNumberMode, 20);
+            StillBox box = new StillBox();
+            tree.AddObject(box);
+            tree.Update(0.016f);
+            Assert.False(tree.Updating);
+            Assert.Equal(1, tree.NumberOfObjects);
+            tree.RemoveObject(box);
+            Assert.Equal(0, tree.NumberOfObjects);
+        }
+
+        [Fact]
+        public void AnObjectThatSinksIntoADownRightSlopeSlidesOnDownIt()
+        {
+            fixture.On(() =>
+            {
+                // The slope runs from the block's top-right corner (64, 0) down to (0, 32).
+                Box ball = new Box(32, 40) { BoundingSphere = new BoundingSphere(Vector3.Zero, 8) };
+                ball.collisionTypes.AddRange(new[] { CollisionTypes.CT_UP, CollisionTypes.CT_LEFT });
+                Box slope = new Box(0, 0);
+                slope.collisionTypes.AddRange(new[] { CollisionTypes.CT_WORLD, CollisionTypes.CT_TRIDOWNRIGHT });
+                Vector2 position = ball.Position, velocity = new Vector2(-10, 5);
+                Rectangle bounds = ball.TransformedBoundingRectangle;
+                ball.Collide(slope, ref position, ref velocity, bounds, ref bounds, new Rectangle(0, 0, 64, 64));
+                Assert.True(position.Y < 40 && velocity.X < 0 && velocity.Y > 0, position + " " + velocity);
+            });
+        }
+
+        [Fact]
+        public void AManagerWithoutATreeTakesObjectsAndALoadedIdIsNotHandedOutAgain()
+        {
+            fixture.On(() =>
+            {
+                ObjectManager objects = new ObjectManager(DeRailGame.Instance);
+                Box box = new Box(0, 0);
+                objects.RegisterObject(box);
+                Assert.Same(objects, box.ObjectManager);
+                objects.Flush();
+                Assert.Empty(objects.Objects);
+
+                int loaded = DeRailObject.NextOID + 1;
+                box.AssignOID(loaded);
+                Assert.True(new Box(0, 0).OID > loaded);
+            });
+        }
+
+        [Fact]
+        public void ASettingsFileThatStartsWithAnIndentedLineStillFillsTheObject()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, new[] { "  Damage = 4", "SpawnDelay = 2.5" });
+            EnemySettings settings = (EnemySettings)ObjectAnalyzer.FillObjectWithSettings(typeof(EnemySettings), file);
+            File.Delete(file);
+            Assert.Equal(4f, settings.Damage);
+            Assert.Equal(2.5f, settings.SpawnDelay);
+        }
+
+        [Fact]
+        public void TilesAddedAfterTheTreeSplitAreFoundAndNegativeCellsSnapDown()
+        {
+            Tileset tiles = new Tileset("Tiles", null);
+            TileTree tree = new TileTree(new Rectangle(0, 0, 256, 256), 4, 64);
+            tree.InsertRange(Enumerable.Range(0, 5).Select(i => new Tile(0, new Vector2(20 * i, 20)) { Tileset = tiles }).ToList());
+            Tile late = new Tile(0, new Vector2(200, 200)) { Tileset = tiles };
+            tree.InsertRange(new List<Tile> { late });
+            Rectangle corner = new Rectangle(190, 190, 20, 20);
+            List<Tile> found = new List<Tile>();
+            tree.GetTiles(ref corner, ref found);
+            Assert.Contains(late, found);
+
+            fixture.On(() =>
+            {
+                Tilemap map = new Tilemap();
+                map.TileLayers.Add(new TileLayer("Tiles", new Vector2(16, 16)));
+                map.setTile(0, 3, new Vector2(-16, 5));
+                map.setTiles(0, new List<int> { 0 }, new Vector2(-32, -16), new Tileset("Tiles", new Texture2D(DeRailGame.Instance.GraphicsDevice, 32, 32)));
+                Assert.Equal(new[] { new Vector2(-16, 0), new Vector2(-32, -16) }, map.TileLayers[0].Tiles.Select(t => t.Position));
+            });
+        }
+
+        [Fact]
+        public void ASpriteAtTheViewEdgeAndAPreviewDrawOnlyTheirFrameWhereAsked()
+        {
+            Color[] pixels = fixture.On(() =>
+            {
+                GraphicsDevice device = DeRailGame.Instance.GraphicsDevice;
+                // Two 4x2 frames side by side, red then green, anchored at (2, 1).
+                Texture2D sheet = new Texture2D(device, 8, 2);
+                sheet.SetData(Enumerable.Range(0, 16).Select(i => i % 8 < 4 ? Color.Red : Color.Lime).ToArray());
+                Sprite sprite = new Sprite { Texture = sheet, SpriteSize = new Vector2(4, 2), Offset = new Vector2(2, 1) };
+                sprite.AddAnimation(new SpriteAnimation { Name = "Idle" });
+                RenderTarget2D target = new RenderTarget2D(device, 8, 8);
+                SpriteBatch batch = new SpriteBatch(device);
+                device.SetRenderTarget(target);
+                device.Clear(Color.Transparent);
+                batch.Begin(SpriteSortMode.Deferred, BlendState.Opaque, SamplerState.PointClamp, null, null);
+                sprite.Draw(new Vector2(1, 1), "Idle", false, 0, new Rectangle(0, 0, 8, 8), batch); // one column inside the left edge
+                sprite.DrawPreview("Idle", new Rectangle(4, 4, 4, 4), batch);
+                batch.End();
+                device.SetRenderTarget(null);
+                Color[] data = new Color[64];
+                target.GetData(data);
+                return data;
+            });
+            Assert.DoesNotContain(Color.Lime, pixels);
+            Assert.Equal(new[] { Color.Red, Color.Red, Color.Red, Color.Transparent }, pixels.Take(4));
+            Assert.Equal(Color.Red, pixels[5 * 8 + 4]); // the preview, centred in its target
+            Assert.Equal(Color.Transparent, pixels[1 * 8 + 4]);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using DALVEVIK.GameStates;
 using DALVEVIK.Objects;
+using DALVEVIK.ParticleSystems;
 using DALVEVIK.SaveGame;
 using DALVEVIK.Session;
 using DALVEVIK.Weapons;
@@ -12,6 +13,7 @@ using DeRail_2D.Components.GameStates;
 using DeRail_2D.Components.Sound;
 using DeRail_2D.Components.Threading;
 using DeRailGUI;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
@@ -90,6 +92,8 @@ namespace DALVEVIK.Tests
             Click("btnYes");
             Assert.Equal("MainMenu", fixture.Gui);
             Assert.False(fixture.On(() => GameState.GameStateExists("Level1")));
+            // Leaving emptied the explosion pools; an explosion now adds nothing.
+            fixture.On(() => { BouncingExplosion.AddInstance(Vector2.Zero, 0.1f, false); BouncingShockwave.AddInstance(Vector2.Zero, 0.1f, false); });
         }
 
         [Fact]

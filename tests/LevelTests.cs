@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using DALVEVIK.Enemies;
 using DALVEVIK.GameStates;
 using DALVEVIK.Objects;
 using DALVEVIK.SaveGame;
 using DALVEVIK.Session;
+using DALVEVIK.Settings;
 using DALVEVIK.StageElements;
 using DALVEVIK.Weapons;
 using DeRail_2D.Components.GameStates;
@@ -114,6 +116,8 @@ namespace DALVEVIK.Tests
             Vector2 left = fixture.On(() => Aim.Current.Position - Cat.Current.Position);
             VirtualGamePad.SetRightStick(Vector2.Zero);
             Assert.True(right.X > 0 && left.X < 0, right + " " + left);
+            float hands = fixture.On(() => GameFixture.Field<CatHands>(AdventureState.Current, "cathands").getDirection().Length());
+            Assert.InRange(hands, 0.99f, 1.01f);
         }
 
         [Fact]
@@ -146,6 +150,30 @@ namespace DALVEVIK.Tests
             Assert.True(Heard("Hug_Spawn") && Heard("Hug_Death"));
             fixture.Until(() => GameFixture.Field<System.Collections.IList>(ComboTextDrawer.Instance, "texts").Count > 0 || LevelProgress.Current.BestCombo > 1, 30);
             fixture.Until(() => Cat.Current.GetHealth() < 9, 60); // a hug reaches the cat
+
+            // Twenty requests fill a spawn point's ring and take it back to its start; all of them
+            // still spawn.
+            StartLevel(0);
+            EnemySpawnPoint point = fixture.On(() => ((List<SpawnPoint>)typeof(SpawnPoint).GetField("Spawns", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+                .OfType<EnemySpawnPoint>().First(s => s.UpdateMe));
+            fixture.On(() => { for (int i = 0; i < 20; i++) point.Spawn(); });
+            fixture.Until(() => point.TimeToSpawn.All(t => t <= -2), 10);
+
+            // A gravity shot whose force level is past an enemy's force adjustments pushes with
+            // the last one, on a hit and in its pull.
+            fixture.Until(() => GameState.Current.ObjectManager.Objects.OfType<EnemyBase>().Any(e => e.Node != null && !e.FadeOut), 10);
+            fixture.On(() =>
+            {
+                EnemyBase enemy = GameState.Current.ObjectManager.Objects.OfType<EnemyBase>().First(e => e.Node != null && !e.FadeOut);
+                Projectile shot = GameFixture.Field<List<WeaponBase>>(Cat.Current, "weapons")[0].Projectiles[0];
+                shot.ForceLevel = enemy.ForceAdjustment.Length;
+                shot.IsGravityBullet = true;
+                shot.Position = enemy.Position;
+                shot.Node = enemy.Node;
+                shot.Velocity = new Vector2(1, 0);
+                shot.collided(GameFixture.Field<SAPRectangle>(enemy, "collitionBox"), Vector2.Zero, Vector2.Zero);
+                Assert.False(enemy.HasControl);
+            });
         }
 
         [Fact]
@@ -173,6 +201,9 @@ namespace DALVEVIK.Tests
         public void ThePaceRunsItsLinesAndItsEndCompletesTheLevel()
         {
             StartLevel(0);
+            fixture.On(() => Demo.ChangeLevel(LevelSettings.NumLevels)); // no such level: nothing changes
+            fixture.Frames(3);
+            Assert.Equal(0, fixture.On(() => PlaySession.Current.CurrentLevel));
             fixture.Until(() => GUI.Current.Name == "LevelEnd", 90);
             Assert.True(Heard("Ambience_1")); // its Sound line
             Assert.True(Heard("Level_Complete"));

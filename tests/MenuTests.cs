@@ -1,7 +1,9 @@
+using System.IO;
 using System.Linq;
 using DALVEVIK.Session;
 using DeRail_2D.Components.Sound;
 using DeRailGUI;
+using DeRailGUI.Controls;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -106,6 +108,56 @@ namespace DALVEVIK.Tests
             Assert.Equal("btnYes", Focus);
             fixture.Tap(Buttons.B);
             Assert.Equal("MainMenu", fixture.Gui);
+        }
+
+        /// <summary>A control of the game's own, which the GUI library's loader cannot build.</summary>
+        private class GameControl : GUIControl { }
+
+        private class SerializerTypes : Serializer
+        {
+            public static void Clear() { SupportedTypes.Clear(); }
+        }
+
+        [Fact]
+        public void GuisLoadFromTheirFilesWithoutTheControlsTheyCannotRead()
+        {
+            string file = Path.GetTempFileName();
+            fixture.On(() =>
+            {
+                // The control it cannot read comes last in a control's children, then in a GUI's.
+                GUIControl panel = new GUIControl { Name = "panel" };
+                panel.Controls.AddRange(new[] { new GUIControl { Name = "kept" }, new GameControl { Name = "lost" } });
+                GUI inPanel = new GUI("TestsInPanel") { Controls = { panel } };
+                GUI inGui = new GUI("TestsInGui") { Controls = { new GUIControl { Name = "kept" }, new GameControl { Name = "lost" } } };
+                foreach (GUI gui in new[] { inPanel, inGui })
+                {
+                    Serializer.SaveGUIToCompressedFile(gui, file);
+                    GUI loaded = Serializer.LoadGUIFromCompressedFile(file);
+                    Assert.NotNull(loaded);
+                    GUI.RemoveGUI(loaded);
+                    Assert.Equal(new[] { "kept" }, (gui == inPanel ? loaded.Controls[0].Controls : loaded.Controls).Select(c => c.Name));
+                }
+
+                // The screens' file loads with the built-in control types when none are registered.
+                GUI.RemoveGUI(GUI.GetGUIs().First(g => g.Name == "Credits"));
+                SerializerTypes.Clear();
+                Serializer.LoadGUILibrary();
+                Assert.True(GUI.GUIExists("Credits"));
+            });
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void ASavedFocusOnAHiddenControlGivesNoFocus()
+        {
+            fixture.On(() =>
+            {
+                GUI gui = new GUI("TestsHiddenFocus") { InFocusName = "hidden" };
+                gui.Controls.Add(new GUIControl { Name = "shown", CanHaveFocus = true });
+                gui.Controls.Add(new GUIControl { Name = "hidden", CanHaveFocus = true, Visible = false });
+                gui.Initialize();
+                Assert.Null(gui.InFocus);
+            });
         }
     }
 }

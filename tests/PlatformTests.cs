@@ -40,6 +40,11 @@ namespace DALVEVIK.Tests
             DALVEVIK.SaveGame.SaveGame.HighScoreEntry entry = Assert.Single(DALVEVIK.SaveGame.SaveGame.Current.NormalHighScore);
             Assert.Equal("ABC", entry.Name);
             Assert.Equal(7, entry.Combo);
+
+            // A shorter save leaves nothing of the longer one behind it.
+            DALVEVIK.SaveGame.SaveGame.NewSave();
+            manager.Save();
+            Assert.Equal(16, new FileInfo(Path.Combine(GameFixture.StorageFolder, "Sample Studio", "DALVEVIK", "SaveGame.compsav")).Length);
             });
         }
 

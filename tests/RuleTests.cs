@@ -40,11 +40,18 @@ namespace DALVEVIK.Tests
             Assert.Equal("top", jump.Destination);
             Assert.Equal(3, jump.TargetCount);
             Assert.Equal("Level6b", Assert.IsType<StartPaceQue>(PaceQue.Instanciate("0:StartPace(Level6b)")).PaceName);
+            Assert.Equal("a", Assert.IsType<LabelQue>(PaceQue.Instanciate("1.00: Label(a)")).Label); // as the usage comment writes it
 
             Assert.Null(PaceQue.Instanciate("0:NoSuch(1)"));
             Assert.Null(PaceQue.Instanciate("Goto(top)"));
             // A label twice makes the pace throw, which is how PaceMaker.LoadAll drops the file.
             Assert.Throws<ArgumentException>(() => NewPace("twice", "0:Label(a)", "1:Label(a)"));
+
+            // A line that is no cue, such as a blank one, is left out of the pace.
+            Pace blank = NewPace("blank", "0:Label(a)", "", "0:Label(b)");
+            Assert.Equal(2, blank.Length);
+            blank.Update(0);
+            Assert.True(blank.EndOfPace);
         }
 
         [Fact]
@@ -81,11 +88,17 @@ namespace DALVEVIK.Tests
         public void ASolidBoxPushesAMoverOutAlongTheShallowerAxisAndReflectsItsSpeed()
         {
             SAP sap = new SAP();
-            // 2 deep from above, across the whole width: pushed up 2 and the 0.2 margin.
+            // 2 deep from above, across the whole width: pushed up 2 and the 0.2 margin, which the
+            // floor is told as the lander's move.
             SAPRectangle landing = Mover(new Vector2(50, -3), new Vector2(50, -10), new Vector2(4, 10));
-            Assert.True(sap.collition(ref landing, Floor(CollidableSides.None)));
+            landing.Type = typeof(RuleTests);
+            SAPRectangle floor = Floor(CollidableSides.None);
+            Vector2 told = Vector2.Zero;
+            floor.justCollided += (other, movement, othersmov) => told = othersmov;
+            Assert.True(sap.collition(ref landing, floor));
             AssertNear(new Vector2(50, -5.2f), landing.Center);
             AssertNear(new Vector2(2, -5), landing.speed); // X by the lesser friction, Y back by the lesser bounce
+            AssertNear(new Vector2(0, -2.2f), told);
 
             // 2 deep from the left, 15 deep from above: pushed left.
             SAPRectangle side = Mover(new Vector2(-3, 10), new Vector2(-10, 10), new Vector2(10, 4));
@@ -106,6 +119,13 @@ namespace DALVEVIK.Tests
             Assert.False(sap.collition(ref rising, Floor(SAPRectangle.CollType.SINGLE)));
             AssertNear(new Vector2(50, 17), rising.Center);
             AssertNear(new Vector2(0, -10), rising.speed);
+
+            // A box that collides on its left side stops what comes from the left only.
+            SAPRectangle fromLeft = Mover(new Vector2(-3, 10), new Vector2(-10, 10), new Vector2(10, 0));
+            Assert.True(sap.collition(ref fromLeft, Floor(CollidableSides.Left)));
+            AssertNear(new Vector2(-5.2f, 10), fromLeft.Center);
+            SAPRectangle fromRight = Mover(new Vector2(103, 10), new Vector2(110, 10), new Vector2(-10, 0));
+            Assert.False(sap.collition(ref fromRight, Floor(CollidableSides.Left)));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Linq;
 using DeRail_2D.Components.Sound;
 using Microsoft.Xna.Framework.Audio;
 using Xunit;
@@ -25,8 +26,10 @@ namespace DALVEVIK.Tests
         {
             object owner = new object(), other = new object();
             fixture.On(() => { SoundManager.PlayCue("Hug_Spawn", owner, true); SoundManager.PlayCue("Hug_Spawn", other, true); });
+            Cue first = fixture.On(() => TestGame.PlayingByName()["Hug_Spawn"].First(s => s.Owner == owner).Cue);
             fixture.Seconds(0.6);
             Assert.Equal(2, fixture.On(() => SoundManager.NumberPlaying("Hug_Spawn")));
+            Assert.True(first.IsDisposed); // the cue that ended was let go when the loop restarted
 
             fixture.On(() => SoundManager.StopMine(owner, AudioStopOptions.Immediate));
             fixture.Seconds(0.6);
