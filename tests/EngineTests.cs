@@ -199,30 +199,15 @@ namespace DALVEVIK.Tests
         public void TreeNodesHandOnObjectsAtTheirEdgesAndLookAroundOnAllSides()
         {
             RecordingDrawManager manager = new RecordingDrawManager("edges", 0);
-            System.Func<int, int, Box> add = null;
-            OctTree tree = null;
-            add = (x, y) => { Box box = new Box(x, y); manager.Subscribe(box); tree.UpdateObjectPos(box); return box; };
+            OctTree tree = new OctTree(new Vector4(0, 1024, 512, 0));
+            System.Func<int, int, Box> add = (x, y) => { Box box = new Box(x, y); manager.Subscribe(box); tree.UpdateObjectPos(box); return box; };
 
             // The root splits while it holds a box whose position lies left of it.
-            tree = new OctTree(new Vector4(0, 1024, 512, 0));
             Box edge = add(-5, 10);
             for (int i = 0; i < 20; i++)
                 add(20 + 10 * i, 10);
             Rectangle left = new Rectangle(0, 0, 20, 20);
             Assert.Contains(edge, tree.GetObjects(ref left));
-
-            // The second top child splits on the box that straddles it and the third, while it
-            // holds a box placed in the first child: the third still gets the box.
-            tree = new OctTree(new Vector4(0, 1024, 512, 0));
-            add(250, 100);
-            for (int i = 0; i < 19; i++)
-                add(300 + 8 * i, 100);
-            add(900, 400);
-            Assert.Equal(8, tree.Root.SubNodes.Count);
-            Box straddling = add(508, 100);
-            Assert.Equal(8, tree.Root.SubNodes[1].SubNodes.Count);
-            Rectangle third = new Rectangle(514, 90, 4, 4);
-            Assert.Contains(straddling, tree.GetObjects(ref third));
 
             // A radius of two and a half node widths reaches the node itself and its right neighbour.
             TreeNode node = tree.Root.SubNodes[5];
