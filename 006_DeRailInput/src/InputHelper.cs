@@ -240,10 +240,9 @@ namespace DeRailInput
 
         public bool IsLeftPressed(PlayerIndex i)
         {
-            GamePadThumbSticks thumbsticks = GPState[(int)i].ThumbSticks;
             // Fires on the frame the stick crosses the dead zone. A value exactly at -0.3 last
             // frame counts as neither side, so the press is missed for that frame.
-            return ((thumbsticks.Left.X < -StickDeadSpot.X && PreviousGPState[(int)i].ThumbSticks.Left.X > -StickDeadSpot.X) || IsButtonPressed(Buttons.DPadLeft, i));
+            return ((GPState[(int)i].ThumbSticks.Left.X < -StickDeadSpot.X && PreviousGPState[(int)i].ThumbSticks.Left.X > -StickDeadSpot.X) || IsButtonPressed(Buttons.DPadLeft, i));
         }
 
         public bool IsRightPressed()
@@ -253,8 +252,7 @@ namespace DeRailInput
 
         public bool IsRightPressed(PlayerIndex i)
         {
-            GamePadThumbSticks thumbsticks = GPState[(int)i].ThumbSticks;
-            return ((thumbsticks.Left.X > StickDeadSpot.X && PreviousGPState[(int)i].ThumbSticks.Left.X < StickDeadSpot.X) || IsButtonPressed(Buttons.DPadRight, i));
+            return ((GPState[(int)i].ThumbSticks.Left.X > StickDeadSpot.X && PreviousGPState[(int)i].ThumbSticks.Left.X < StickDeadSpot.X) || IsButtonPressed(Buttons.DPadRight, i));
         }
 
         public bool IsUpPressed()
@@ -264,8 +262,7 @@ namespace DeRailInput
 
         public bool IsUpPressed(PlayerIndex i)
         {
-            GamePadThumbSticks thumbsticks = GPState[(int)i].ThumbSticks;
-            return ((thumbsticks.Left.Y > StickDeadSpot.Y && PreviousGPState[(int)i].ThumbSticks.Left.Y < StickDeadSpot.Y) || IsButtonPressed(Buttons.DPadUp, i));
+            return ((GPState[(int)i].ThumbSticks.Left.Y > StickDeadSpot.Y && PreviousGPState[(int)i].ThumbSticks.Left.Y < StickDeadSpot.Y) || IsButtonPressed(Buttons.DPadUp, i));
         }
 
         public bool IsDownPressed()
@@ -275,8 +272,7 @@ namespace DeRailInput
 
         public bool IsDownPressed(PlayerIndex i)
         {
-            GamePadThumbSticks thumbsticks = GPState[(int)i].ThumbSticks;
-            return ((thumbsticks.Left.Y < -StickDeadSpot.Y && PreviousGPState[(int)i].ThumbSticks.Left.Y > -StickDeadSpot.Y) || IsButtonPressed(Buttons.DPadDown, i));
+            return ((GPState[(int)i].ThumbSticks.Left.Y < -StickDeadSpot.Y && PreviousGPState[(int)i].ThumbSticks.Left.Y > -StickDeadSpot.Y) || IsButtonPressed(Buttons.DPadDown, i));
         }
 
         //Simulate Arrow Keys released
@@ -287,10 +283,9 @@ namespace DeRailInput
 
         public bool IsLeftReleased(PlayerIndex i)
         {
-            GamePadThumbSticks thumbsticks = GPState[(int)i].ThumbSticks;
             // Mirror of IsLeftPressed: the stick moved from past -0.3 back inside the dead zone,
             // or the D-pad button came up this frame.
-            return ((thumbsticks.Left.X > -StickDeadSpot.X && PreviousGPState[(int)i].ThumbSticks.Left.X < -StickDeadSpot.X) || IsButtonReleased(Buttons.DPadLeft, i));
+            return ((GPState[(int)i].ThumbSticks.Left.X > -StickDeadSpot.X && PreviousGPState[(int)i].ThumbSticks.Left.X < -StickDeadSpot.X) || IsButtonReleased(Buttons.DPadLeft, i));
         }
 
         public bool IsRightReleased()
@@ -300,8 +295,7 @@ namespace DeRailInput
 
         public bool IsRightReleased(PlayerIndex i)
         {
-            GamePadThumbSticks thumbsticks = GPState[(int)i].ThumbSticks;
-            return ((thumbsticks.Left.X < StickDeadSpot.X && PreviousGPState[(int)i].ThumbSticks.Left.X > StickDeadSpot.X) || IsButtonReleased(Buttons.DPadRight, i));
+            return ((GPState[(int)i].ThumbSticks.Left.X < StickDeadSpot.X && PreviousGPState[(int)i].ThumbSticks.Left.X > StickDeadSpot.X) || IsButtonReleased(Buttons.DPadRight, i));
         }
 
         public bool IsUpReleased()
@@ -311,8 +305,7 @@ namespace DeRailInput
 
         public bool IsUpReleased(PlayerIndex i)
         {
-            GamePadThumbSticks thumbsticks = GPState[(int)i].ThumbSticks;
-            return ((thumbsticks.Left.Y < StickDeadSpot.Y && PreviousGPState[(int)i].ThumbSticks.Left.Y > StickDeadSpot.Y) || IsButtonReleased(Buttons.DPadUp, i));
+            return ((GPState[(int)i].ThumbSticks.Left.Y < StickDeadSpot.Y && PreviousGPState[(int)i].ThumbSticks.Left.Y > StickDeadSpot.Y) || IsButtonReleased(Buttons.DPadUp, i));
         }
 
         public bool IsDownReleased()
@@ -322,8 +315,7 @@ namespace DeRailInput
 
         public bool IsDownReleased(PlayerIndex i)
         {
-            GamePadThumbSticks thumbsticks = GPState[(int)i].ThumbSticks;
-            return ((thumbsticks.Left.Y > -StickDeadSpot.Y && PreviousGPState[(int)i].ThumbSticks.Left.Y < -StickDeadSpot.Y) || IsButtonReleased(Buttons.DPadDown, i));
+            return ((GPState[(int)i].ThumbSticks.Left.Y > -StickDeadSpot.Y && PreviousGPState[(int)i].ThumbSticks.Left.Y < -StickDeadSpot.Y) || IsButtonReleased(Buttons.DPadDown, i));
         } 
 
         //Button pressed and held down
