@@ -394,16 +394,16 @@ namespace Sprites
             // and centre horizontally.
             if (ratio < 1.0f)
             {
-                int orHeight = target.Height;
+                int originalHeight = target.Height;
                 target.Height = (int)(target.Width * ratio);
-                target.Y += (int)((orHeight - target.Height) * .5f);
+                target.Y += (int)((originalHeight - target.Height) * .5f);
             }
             else if (ratio > 1.0f)
             {
                 ratio = (float)sourceRect.Width / (float)sourceRect.Height;
-                int orWidth = target.Width;
+                int originalWidth = target.Width;
                 target.Width = (int)(target.Height * ratio);
-                target.X += (int)((orWidth - target.Width) * .5f);
+                target.X += (int)((originalWidth - target.Width) * .5f);
             }
             spriteBatch.Draw(Texture, target, sourceRect, Color.White);      
         }
