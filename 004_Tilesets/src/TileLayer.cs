@@ -40,8 +40,7 @@ namespace Tilesets
             int numTiles = reader.ReadInt32();
             for (int i = 0; i < numTiles; i++)
             {
-                Tile t = new Tile(reader);
-                Tiles.Add(t);
+                Tiles.Add(new Tile(reader));
             }
         }
         /// <summary>

@@ -85,8 +85,7 @@ namespace Tilesets
             int numLayers = reader.ReadInt32();
             for (int i = 0; i < numLayers; i++)
             {
-                TileLayer layer = new TileLayer(reader);
-                TileLayers.Add(layer);
+                TileLayers.Add(new TileLayer(reader));
             }
         }
         /// <summary>

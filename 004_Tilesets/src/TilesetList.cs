@@ -27,8 +27,7 @@ namespace Tilesets
             // tileset name.
             while (reader.Peek() > -1)
             {
-                string temp = reader.ReadLine();
-                Tilesets.Add(temp);
+                Tilesets.Add(reader.ReadLine());
             }
 
         }
