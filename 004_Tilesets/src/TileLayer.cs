@@ -92,10 +92,10 @@ namespace Tilesets
         /// </summary>
         public Tile getTileatPos(Vector2 position)
         {
-            foreach (Tile t in Tiles)
+            foreach (Tile tile in Tiles)
             {
-                if (t.Position == position)
-                    return t;
+                if (tile.Position == position)
+                    return tile;
             }
             return new Tile(-1, position);
 
@@ -108,20 +108,20 @@ namespace Tilesets
         /// </summary>
         public void SetTile(int tile, Vector2 tilecoords)
         {
-            Tile t = getTileatPos(tilecoords);
+            Tile existing = getTileatPos(tilecoords);
             if (tile >= 0)
             {
-                if (t.TileID == -1)
+                if (existing.TileID == -1)
                 {
                     Tiles.Add(new Tile(tile, tilecoords));
                 }
                 else
-                    t.TileID = tile;
+                    existing.TileID = tile;
             }
             else
             {
-                if (t.TileID != -1)
-                    Tiles.Remove(t);
+                if (existing.TileID != -1)
+                    Tiles.Remove(existing);
             }
         }
 

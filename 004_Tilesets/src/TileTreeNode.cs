@@ -45,11 +45,11 @@ namespace Tilesets
             PathById = ID.ToString();
             if (Parent != null)
             {
-                TileTreeNode temp = Parent;
-                while (temp != null)
+                TileTreeNode ancestor = Parent;
+                while (ancestor != null)
                 {
-                    PathById = temp.ID + "/" + PathById;
-                    temp = temp.Parent;
+                    PathById = ancestor.ID + "/" + PathById;
+                    ancestor = ancestor.Parent;
                 }
             }
             Console.WriteLine("Node: "+PathById);

@@ -53,7 +53,7 @@ namespace Tilesets
         /// per frame.
         /// </summary>
         private Dictionary<int, List<Tile>> DrawBuffer = new Dictionary<int, List<Tile>>();
-        private Tile t;
+        private Tile tile;
 
         /// <summary>
         /// -1 forces SetLayers on the first Draw. After that it runs again only when the layer
@@ -342,10 +342,10 @@ namespace Tilesets
             // example, on an 8-wide sheet, IDs 9 and 18 give offsets (0,0) and (1,1).
             int firstrow = (int)(tiles[0] / tilesetdimensions.X);
             int firstcolumn = (int)(tiles[0] - firstrow * tilesetdimensions.X);
-            foreach (int t in tiles)
+            foreach (int tileID in tiles)
             {
-                int row = (int)(t / tilesetdimensions.X);
-                int column = (int)(t - row * tilesetdimensions.X);
+                int row = (int)(tileID / tilesetdimensions.X);
+                int column = (int)(tileID - row * tilesetdimensions.X);
 
                 column -= firstcolumn;
                 row -= firstrow;
@@ -355,7 +355,7 @@ namespace Tilesets
                 Vector2 tilepos = new Vector2(column * tileset.TileSize.X, row * tileset.TileSize.Y);
                 Vector2 tileplacepos = placeposition + tilepos;
                     
-                TileLayers[layer].SetTile(t, tileplacepos);
+                TileLayers[layer].SetTile(tileID, tileplacepos);
             }
         }
         
@@ -372,11 +372,11 @@ namespace Tilesets
             edges.Z += Grid.Y*2;
             edges.W -= Grid.X*2;
             edges.X -= Grid.Y*2;
-            Rectangle r = new Rectangle((int)edges.W, (int)edges.X, (int)(edges.Y - edges.W), (int)(edges.Z - edges.X));
+            Rectangle bounds = new Rectangle((int)edges.W, (int)edges.X, (int)(edges.Y - edges.W), (int)(edges.Z - edges.X));
             // The split threshold is 32 tiles and the minimum node size is 128 pixels. Passing
             // false below keeps the root bounds fixed, so tiles outside them are rejected. Rebuild
             // the tree after edits, or the new tiles will not be drawn.
-            TileTree = new TileTree(r, 32, 128);
+            TileTree = new TileTree(bounds, 32, 128);
             for (int i = 0; i < TileLayers.Count; i++)
                 Console.WriteLine("Layer " + i + ": " + TileTree.InsertRange(TileLayers[i].Tiles, false));
         }
@@ -411,8 +411,8 @@ namespace Tilesets
                     {
                         for (int j = 0; j < DrawBuffer[i].Count; j++)
                         {
-                            t = DrawBuffer[i][j];
-                            t.Tileset.DrawTile(View, t.Position - Position, t.TileID, spriteBatch);
+                            tile = DrawBuffer[i][j];
+                            tile.Tileset.DrawTile(View, tile.Position - Position, tile.TileID, spriteBatch);
                             DrawnTiles++;
                         }
                         DrawBuffer[i].Clear();
