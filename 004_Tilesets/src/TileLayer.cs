@@ -131,34 +131,34 @@ namespace Tilesets
         /// </summary>
         public Vector4 GetEdges()
         {
-            Vector4 size = Vector4.Zero;
-            size.W = float.MaxValue; //minx
-            size.X = float.MaxValue;  //miny                  
-            size.Y = float.MinValue;  //maxx
-            size.Z = float.MinValue;  //maxy
+            Vector4 edges = Vector4.Zero;
+            edges.W = float.MaxValue; //minx
+            edges.X = float.MaxValue;  //miny                  
+            edges.Y = float.MinValue;  //maxx
+            edges.Z = float.MinValue;  //maxy
 
             foreach (Tile tile in Tiles)
             {
-                if (tile.Position.X < size.W)
+                if (tile.Position.X < edges.W)
                 {
-                    size.W = tile.Position.X;
+                    edges.W = tile.Position.X;
                 }
-                if (tile.Position.X > size.Y)
+                if (tile.Position.X > edges.Y)
                 {
-                    size.Y = tile.Position.X;
+                    edges.Y = tile.Position.X;
                 }
 
-                if (tile.Position.Y < size.X)
+                if (tile.Position.Y < edges.X)
                 {
-                    size.X = tile.Position.Y;
+                    edges.X = tile.Position.Y;
                 }
-                if (tile.Position.Y > size.Z)
+                if (tile.Position.Y > edges.Z)
                 {
-                    size.Z = tile.Position.Y;
+                    edges.Z = tile.Position.Y;
                 }
 
             }
-            return size;
+            return edges;
         }
         /// <summary>
         /// The field order is the file format. It must stay in step with the reader constructor.

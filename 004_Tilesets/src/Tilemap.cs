@@ -203,35 +203,35 @@ namespace Tilesets
         /// </summary>
         public Vector4 GetEdges()
         {
-            Vector4 size = Vector4.Zero;
-            size.W = float.MaxValue; //minx
-            size.X = float.MaxValue;  //miny                  
-            size.Y = float.MinValue;  //maxx
-            size.Z = float.MinValue;  //maxy
+            Vector4 edges = Vector4.Zero;
+            edges.W = float.MaxValue; //minx
+            edges.X = float.MaxValue;  //miny                  
+            edges.Y = float.MinValue;  //maxx
+            edges.Z = float.MinValue;  //maxy
 
-            Vector4 temp;
+            Vector4 layerEdges;
             foreach (TileLayer layer in TileLayers)
             {
-                temp = layer.GetEdges();
-                if (temp.W < size.W)
+                layerEdges = layer.GetEdges();
+                if (layerEdges.W < edges.W)
                 {
-                    size.W = temp.W;
+                    edges.W = layerEdges.W;
                 }
-                if (temp.X < size.X)
+                if (layerEdges.X < edges.X)
                 {
-                    size.X = temp.X;
+                    edges.X = layerEdges.X;
                 }
-                if (temp.Y > size.Y)
+                if (layerEdges.Y > edges.Y)
                 {
-                    size.Y = temp.Y;
+                    edges.Y = layerEdges.Y;
                 }
 
-                if (temp.Z > size.Z)
+                if (layerEdges.Z > edges.Z)
                 {
-                    size.Z = temp.Z;
+                    edges.Z = layerEdges.Z;
                 }
             }
-            return size;
+            return edges;
         }
 
         /// <summary>
