@@ -44,7 +44,7 @@ namespace DeRailGUI
 				return null;
 
 			if (Delegates.ContainsKey(name))
-				return (GUIDelegate)Delegates[name];
+				return Delegates[name];
 
 			// When enabled, an unknown name gets a placeholder that prints the name, so loaded
 			// screens keep their event name even without a handler.
@@ -67,7 +67,7 @@ namespace DeRailGUI
 				return "";
 
 			if (Keys.ContainsKey(guidelegate))
-				return (string)Keys[guidelegate];
+				return Keys[guidelegate];
 
 			return "";
 		}
@@ -95,7 +95,7 @@ namespace DeRailGUI
 				return null;
 
 			if (GUIDelegates.ContainsKey(name))
-				return (GUIGUIDelegate)GUIDelegates[name];
+				return GUIDelegates[name];
 
 			// Same placeholder behaviour as Get, for handlers taking a whole GUI.
 			if (DefaultGUIGUIDelegate)
@@ -115,7 +115,7 @@ namespace DeRailGUI
 				return "";
 
 			if (GUIKeys.ContainsKey(guidelegate))
-				return (string)GUIKeys[guidelegate];
+				return GUIKeys[guidelegate];
 
 			return "";
 		}
