@@ -51,8 +51,8 @@ namespace DeRailGUI
 			if (DefaultGUIDelegate)
 			{
 				string nameCopy = name;
-				GUIDelegate def = delegate(Controls.GUIControl control) { Console.WriteLine(nameCopy); };
-				Add(nameCopy, def);
+				GUIDelegate placeholder = delegate(Controls.GUIControl control) { Console.WriteLine(nameCopy); };
+				Add(nameCopy, placeholder);
 				// Recurses once; the placeholder was just added, so the lookup now succeeds.
 				return Get(name);
 			}
@@ -101,8 +101,8 @@ namespace DeRailGUI
 			if (DefaultGUIGUIDelegate)
 			{
 				string nameCopy = name;
-				GUIGUIDelegate def = delegate(GUI gui) { Console.WriteLine(nameCopy); };
-				GUIAdd(nameCopy, def);
+				GUIGUIDelegate placeholder = delegate(GUI gui) { Console.WriteLine(nameCopy); };
+				GUIAdd(nameCopy, placeholder);
 				return GUIGet(name);
 			}
 
