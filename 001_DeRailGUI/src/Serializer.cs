@@ -251,8 +251,8 @@ namespace DeRailGUI
 			{
 				// The stream holds the full type name ahead of each control; the type must have a
 				// constructor taking a BinaryReader.
-				string type = reader.ReadString();
-				ConstructorInfo constructor = System.Type.GetType(type).GetConstructor(new Type[] {typeof (BinaryReader)});
+				string typeName = reader.ReadString();
+				ConstructorInfo constructor = System.Type.GetType(typeName).GetConstructor(new Type[] {typeof (BinaryReader)});
 
 				return (GUIControl) (constructor.Invoke(new Object[] {reader}));
 			}
@@ -268,8 +268,8 @@ namespace DeRailGUI
 		{
 			try
 			{
-				string type = reader.ReadString();
-				ConstructorInfo constructor = System.Type.GetType(type).GetConstructor(new Type[] { typeof(BinaryReader) });
+				string typeName = reader.ReadString();
+				ConstructorInfo constructor = System.Type.GetType(typeName).GetConstructor(new Type[] { typeof(BinaryReader) });
 
 				return (GUI)(constructor.Invoke(new Object[] { reader }));
 			}
