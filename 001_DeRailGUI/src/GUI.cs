@@ -545,8 +545,8 @@ namespace DeRailGUI
             }
             // Works on a copy, since removing each child may change control.Controls during the
             // loop.
-            System.Collections.Generic.List<GUIControl> remove = control.Controls.ToList();
-            foreach (GUIControl c in remove)
+            System.Collections.Generic.List<GUIControl> children = control.Controls.ToList();
+            foreach (GUIControl c in children)
             {
                 this.RemoveControl(c);
             }
@@ -713,17 +713,17 @@ namespace DeRailGUI
         /// <returns></returns>
         public System.Collections.Generic.List<GUIControl> ControlAtPoint(Point point)
         {
-            List<GUIControl> list = new List<GUIControl>();
+            List<GUIControl> found = new List<GUIControl>();
             foreach (GUIControl c in this.AllControls)
             {
                 // All matching controls are returned in AllControls order, overlapping ones
                 // included; the list is empty when nothing contains the point.
                 if (c.Bounds.Contains(point))
                 {
-                    list.Add(c);
+                    found.Add(c);
                 }
             }
-            return list;
+            return found;
         }
 
         #region SerializationDeserializationMethods
