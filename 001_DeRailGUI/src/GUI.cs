@@ -563,8 +563,7 @@ namespace DeRailGUI
             {
                 return false;
             }
-            GUIControl control = ControlsByName[controlname];
-            return this.RemoveControl(control);
+            return this.RemoveControl(ControlsByName[controlname]);
         }
         /// <summary>
         /// Gets a child <see cref="GUIControl"/> by it's name. false Null if none exists, this is also the case if the parent is not the <see cref="GUI"/> as only <see cref="RemoveControl(GUIControl)"/> is taking care of the children.
