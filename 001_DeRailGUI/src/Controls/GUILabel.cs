@@ -106,26 +106,26 @@ namespace DeRailGUI.Controls
 
 
 				// TextOffset moves only the text, not the control itself.
-				Vector2 textOffset = DrawPosition + TextOffset;
+				Vector2 textPosition = DrawPosition + TextOffset;
 
 				if (Sprite != null)
 				{
-					textOffset -= Sprite.Offset;
+					textPosition -= Sprite.Offset;
 
 					if (CenteredText)
 					{
 						// Centers the text on the sprite, e.g. a 100x40 sprite and 60x20 text puts
 						// the text 20,10 in from the sprite's top-left.
-						textOffset += Sprite.SpriteSize / 2 - Font.MeasureString(Caption)/2;
+						textPosition += Sprite.SpriteSize / 2 - Font.MeasureString(Caption)/2;
 					}
 				}
 				else if (CenteredText)
 				{
 					// Without a sprite the text is centered on DrawPosition itself.
-					textOffset -= Font.MeasureString(Caption)/2;
+					textPosition -= Font.MeasureString(Caption)/2;
 				}
 
-				GUI.SpriteBatch.DrawString(Font, Caption, textOffset, Color);
+				GUI.SpriteBatch.DrawString(Font, Caption, textPosition, Color);
 
 				return true;
 			}
@@ -147,10 +147,10 @@ namespace DeRailGUI.Controls
 				// the draw position.
 				Vector2 pos = DrawPosition + TextOffset - (CenteredText ? dim * 0.5f : Vector2.Zero);
 
-				Rectangle fontSprite = new Rectangle((int)pos.X, (int)pos.Y, (int)dim.X, (int)dim.Y);
+				Rectangle textBounds = new Rectangle((int)pos.X, (int)pos.Y, (int)dim.X, (int)dim.Y);
 
 				// The bounds grow to cover both the sprite area and the caption.
-				return Rectangle.Union(base.MakeBounds(), fontSprite);
+				return Rectangle.Union(base.MakeBounds(), textBounds);
 			}
 
 			return base.MakeBounds();
