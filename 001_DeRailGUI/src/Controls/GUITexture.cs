@@ -165,7 +165,7 @@ namespace DeRailGUI.Controls
             {
                 if (Texture != null)
                 {
-                    Rectangle rect;
+                    Rectangle source;
                     Rectangle dest;
 
                     // Safe-area drawing stretches the texture over the whole TitleSafeArea and
@@ -176,15 +176,15 @@ namespace DeRailGUI.Controls
                     }
                     else if (Scale != 1.0f)
                     {
-                        rect = Texture.Bounds;
+                        source = Texture.Bounds;
                         dest = Texture.Bounds;
                         // The destination rectangle is scaled and truncated toward zero: a 64x32
                         // texture at Scale 1.5 becomes 96x48 at DrawPosition.
-                        dest.Height = (int)(rect.Height * Scale);
-                        dest.Width = (int)(rect.Width * Scale);
+                        dest.Height = (int)(source.Height * Scale);
+                        dest.Width = (int)(source.Width * Scale);
                         dest.X = (int)this.DrawPosition.X;
                         dest.Y = (int)this.DrawPosition.Y;
-                        GUI.SpriteBatch.Draw(this.Texture, dest, rect, Color.White);
+                        GUI.SpriteBatch.Draw(this.Texture, dest, source, Color.White);
                     }
                     else
                     {
