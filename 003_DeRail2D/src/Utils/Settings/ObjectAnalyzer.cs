@@ -113,7 +113,7 @@ namespace DeRail_2D.Utils.Settings
         public static object FillObjectWithSettings(Type t, string filename)
         {
             // The type needs a public constructor that takes no parameters.
-            object o = (object)t.GetConstructor(new Type[0]).Invoke(new object[0]);
+            object o = t.GetConstructor(new Type[0]).Invoke(new object[0]);
             FillObjectWithSettings(ref o, filename);
             return o;
         }
