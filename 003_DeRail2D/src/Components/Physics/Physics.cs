@@ -52,7 +52,7 @@ namespace DeRail_2D.Components.Physics
         {
             // Starts from the sea-level temperature and falls 0.0065 K per unit of height; at Y =
             // 1000 this gives 281.65.
-            float returnTemp = 288.15f;
+            float returnTemp = sealevelTemperature;
             returnTemp += temperatureLapseRate * position.Y;
 
             return returnTemp;

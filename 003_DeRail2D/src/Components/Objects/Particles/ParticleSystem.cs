@@ -160,7 +160,7 @@ namespace DeRail_2D.Components.Objects.Particles
 
                     // A full batch is drawn and the slot index restarts, so 40000 live particles
                     // produce batches of 16384, 16384 and 7232.
-                    if ((numInBatch) == 16384)
+                    if ((numInBatch) == ParticleFactory.BatchSize)
                     {
                         DrawCurrentBatch(numInBatch);
                         numInBatch = 0;
@@ -183,7 +183,7 @@ namespace DeRail_2D.Components.Objects.Particles
         protected virtual void DrawCurrentBatch(int num)
         {
             // Zero counts and counts beyond one batch are ignored.
-            if (num < 1 || num > 16384)
+            if (num < 1 || num > ParticleFactory.BatchSize)
                 return;
 
             WorldsTexture[bufferinuse].SetData(WorldsData);
