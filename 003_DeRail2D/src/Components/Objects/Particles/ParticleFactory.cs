@@ -62,9 +62,7 @@ namespace DeRail_2D.Components.Objects.Particles
                         new Vector2(1, 1), i));
                 }
 
-                ParticleVertex[] particleArray = particles.ToArray();
-
-                vertex_buffer.SetData<ParticleVertex>(particleArray);
+                vertex_buffer.SetData<ParticleVertex>(particles.ToArray());
             }
 
             return vertex_buffer;

@@ -103,11 +103,9 @@ namespace DeRail_2D.Components.Objects.Particles
             if (!HasActiveParticles)
                 return;
 
-            float time = deltaTime;
-
             for (int i = 0; i < Particles.Count; i++)
             {
-                Particles[i].Update(time);
+                Particles[i].Update(deltaTime);
             }
         }
 
