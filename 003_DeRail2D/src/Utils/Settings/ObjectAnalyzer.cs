@@ -22,9 +22,9 @@ namespace DeRail_2D.Utils.Settings
         /// <summary>
         /// Maps only public instance fields by name, because GetFields is called without flags.
         /// </summary>
-        public static Dictionary<string, FieldInfo> ReadObject(Type obj)
+        public static Dictionary<string, FieldInfo> ReadObject(Type type)
         {
-            var objfields = obj.GetFields();
+            var objfields = type.GetFields();
 
             var settings = new Dictionary<string, FieldInfo>(objfields.Count());
 
@@ -49,7 +49,7 @@ namespace DeRail_2D.Utils.Settings
             Stream fs = null;
             StreamReader sr = null;
 
-            string[] s;
+            string[] parts;
 
             bool tocontinue = false;
 
@@ -63,31 +63,31 @@ namespace DeRail_2D.Utils.Settings
                 {
                     // Splits on '=' and ',', so "Name = a, b" becomes a name followed by its
                     // values. Quoted values cannot hold commas.
-                    s = sr.ReadLine().Split(seperators, StringSplitOptions.RemoveEmptyEntries);
+                    parts = sr.ReadLine().Split(seperators, StringSplitOptions.RemoveEmptyEntries);
 
                     //Blank Line
-                    if (s.Count() == 0)
+                    if (parts.Count() == 0)
                         continue;
 
                     // Set up for line continue in the Value = One, Two, Three part
-                    if(s.Count() > 0 && s[0].Length > 0)
-                        if (s[0][0] == ' ' || s[0][0] == '\t')
+                    if(parts.Count() > 0 && parts[0].Length > 0)
+                        if (parts[0][0] == ' ' || parts[0][0] == '\t')
                             tocontinue = true;
                         else
                             tocontinue = false;
                     else
                         tocontinue = false;
 
-                    for (int i = 0; i < s.Count(); i++)
+                    for (int i = 0; i < parts.Count(); i++)
                     {
-                        s[i] = s[i].Trim().Replace("\"", "");
+                        parts[i] = parts[i].Trim().Replace("\"", "");
                     }
 
                     // A continuation needs a previous line; a first line that is indented stands alone.
                     if (tocontinue && settings.Count() > 0)
                     {
                         // Concat our line with the previous line, so we can handle our continue stuffs
-                        string[] newline = settings[settings.Count() - 1].Concat(s).ToArray();
+                        string[] newline = settings[settings.Count() - 1].Concat(parts).ToArray();
 
                         settings.RemoveAt(settings.Count() - 1);
 
@@ -95,7 +95,7 @@ namespace DeRail_2D.Utils.Settings
 
                         continue;
                     }
-                    settings.Add(s);
+                    settings.Add(parts);
                 }
             }
             catch (Exception)
@@ -110,12 +110,12 @@ namespace DeRail_2D.Utils.Settings
             return settings;
         }
 
-        public static object FillObjectWithSettings(Type t, string filename)
+        public static object FillObjectWithSettings(Type type, string filename)
         {
             // The type needs a public constructor that takes no parameters.
-            object o = t.GetConstructor(new Type[0]).Invoke(new object[0]);
-            FillObjectWithSettings(ref o, filename);
-            return o;
+            object obj = type.GetConstructor(new Type[0]).Invoke(new object[0]);
+            FillObjectWithSettings(ref obj, filename);
+            return obj;
         }
 
         protected static float tofloat(string s)
@@ -131,10 +131,10 @@ namespace DeRail_2D.Utils.Settings
 
             FieldInfo info;
             Type type;
-            string[] s;
-            float[] f;
-            int[] i;
-            double[] d;
+            string[] strings;
+            float[] floats;
+            int[] ints;
+            double[] doubles;
             foreach(string[] line in lines)
             {
                 // Keys must match field names exactly, including upper and lower case.
@@ -155,47 +155,47 @@ namespace DeRail_2D.Utils.Settings
 
                         if (Type.GetType("System.String") == type)
                         {
-                            s = new string[line.Count() - 1];
+                            strings = new string[line.Count() - 1];
                             for (int x = 1; x < line.Count(); x++)
                             {
-                                s[x - 1] = (line[x]);
+                                strings[x - 1] = (line[x]);
                             }
-                            info.SetValue(obj, s);
+                            info.SetValue(obj, strings);
                             continue;
                         }
 
                         if (Type.GetType("System.Single") == type)
                         {
-                            f = new float[line.Count() - 1];
+                            floats = new float[line.Count() - 1];
                             for (int x = 1; x < line.Count(); x++)
                             {
-                                f[x - 1] = (tofloat(line[x]));
+                                floats[x - 1] = (tofloat(line[x]));
                             }
-                            info.SetValue(obj, f);
+                            info.SetValue(obj, floats);
                             continue;
                         }
 
                         if (Type.GetType("System.Double") == type)
                         {
-                            d = new double[line.Count() - 1];
+                            doubles = new double[line.Count() - 1];
                             for (int x = 1; x < line.Count(); x++)
                             {
-                                d[x - 1] = (Convert.ToDouble(line[x], Culture));
+                                doubles[x - 1] = (Convert.ToDouble(line[x], Culture));
                             }
-                            info.SetValue(obj, d);
+                            info.SetValue(obj, doubles);
                             continue;
                         }
 
                         if (Type.GetType("System.Int32") == type)
                         {
-                            i = new int[line.Count() - 1];
+                            ints = new int[line.Count() - 1];
                             for (int x = 1; x < line.Count(); x++)
                             {
                                 // Ints are parsed with the current culture, while floats and
                                 // doubles use Culture.
-                                i[x - 1] = (Convert.ToInt32(line[x]));
+                                ints[x - 1] = (Convert.ToInt32(line[x]));
                             }
-                            info.SetValue(obj, i);
+                            info.SetValue(obj, ints);
                             continue;
                         }
 
