@@ -135,20 +135,20 @@ namespace DeRail_2D
             // Calls UpdateObjectPos on this node, which now has eight children and so passes the
             // object down to every child its bounds touch. The inner loop runs only once because
             // of the break.
-            foreach(var DeRailObject in Objects)
+            foreach(var obj in Objects)
             {
-                if(ContainsPosition(DeRailObject.Position))
+                if(ContainsPosition(obj.Position))
                 {
                     foreach(var node in SubNodes)
                     {
-                        UpdateObjectPos(DeRailObject);
+                        UpdateObjectPos(obj);
                         break;
                     }
                 }
                 else
                 {
                     // The root has no ParentNode and passes the object to its own children.
-                    (ParentNode ?? this).UpdateObjectPos(DeRailObject);
+                    (ParentNode ?? this).UpdateObjectPos(obj);
                 }
             }
         }
@@ -425,19 +425,19 @@ namespace DeRail_2D
         // The idea here is hold references to all these variables instead of copying them.
         // This greatly increases performance at the cost of making context slightly harder to understand,
         // Since anyone could edit your variables
-        public void CollisionCheck(DeRailObject DeRailObject, ref Vector2 newPos, ref Vector2 velocity, Rectangle currBounds, ref Rectangle newBounds, ref List<DeRailObject> collidedwith)
+        public void CollisionCheck(DeRailObject obj, ref Vector2 newPos, ref Vector2 velocity, Rectangle currBounds, ref Rectangle newBounds, ref List<DeRailObject> collidedwith)
         {
             foreach (DeRailObject other in Objects)
             {
                 // collidedwith is shared across nodes, so an object that sits in several leaves is
                 // handled once per check.
-                if (other != DeRailObject && !collidedwith.Contains(other))
+                if (other != obj && !collidedwith.Contains(other))
                 {
                     var otherBounds = other.CalculateTransformedBoundingRectangle(other.Position);
                     if (newBounds.Intersects(otherBounds))
                     {
                         collidedwith.Add(other);
-                        DeRailObject.Collide(other, ref newPos, ref velocity, currBounds, ref newBounds, otherBounds);
+                        obj.Collide(other, ref newPos, ref velocity, currBounds, ref newBounds, otherBounds);
                     }
                 }
             }

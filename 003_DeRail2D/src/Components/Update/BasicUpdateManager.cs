@@ -19,21 +19,21 @@ namespace DeRail_2D.Components.Update
 
         protected override void UpdateLogic(float deltaTime)
         {
-            foreach (DeRailObject Object in Subscribers)
+            foreach (DeRailObject obj in Subscribers)
             {
                 // A null subscriber is removed through the current state's object manager if a
                 // state is active, falling back to a direct unsubscribe when that manager does not
                 // hold it.
-                if (Object != null) Object.Update(deltaTime);
+                if (obj != null) obj.Update(deltaTime);
                 else
                 {
                     if (GameState.AnyoneActive)
                     {
-                        if (!GameState.Current.ObjectManager.UnsubscribeFromUpdate(Object)) Unsubscribe(Object);
+                        if (!GameState.Current.ObjectManager.UnsubscribeFromUpdate(obj)) Unsubscribe(obj);
                     }
                     else
                     {
-                        Unsubscribe(Object);
+                        Unsubscribe(obj);
                     }
                 }
             }

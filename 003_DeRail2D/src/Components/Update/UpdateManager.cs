@@ -28,9 +28,9 @@ namespace DeRail_2D.Components.Update
 
         public void Flush()
         {
-            foreach(var DeRailObject in Subscribers.ToArray())
+            foreach(var obj in Subscribers.ToArray())
             {
-                Unsubscribe(DeRailObject);
+                Unsubscribe(obj);
             }
         }
 
