@@ -28,7 +28,7 @@ namespace DeRail_2D.Components.Draw
             int i = 0; // since using foreach
             // Texture sort mode groups draws by texture within each Begin/End block.
             Game.SpriteBatch.Begin(SpriteSortMode.Texture, BlendState.AlphaBlend);
-            foreach (DeRailObject g in Subscribers)
+            foreach (DeRailObject obj in Subscribers)
             {
                 // The check runs before drawing, so each block holds 301 objects (i counts 0
                 // through 300).
@@ -40,18 +40,18 @@ namespace DeRail_2D.Components.Draw
                 }
                 
 
-                if (g != null)
-                    g.Draw(deltaTime, true);
+                if (obj != null)
+                    obj.Draw(deltaTime, true);
                 else
                 {
                     if (GameState.AnyoneActive)
                     {
                         // Unsubscribe here is only called if the current state's object manager
                         // did not remove the entry.
-                        if (!GameState.Current.ObjectManager.UnsubscribeFromDraw(g))
-                            Unsubscribe(g);
+                        if (!GameState.Current.ObjectManager.UnsubscribeFromDraw(obj))
+                            Unsubscribe(obj);
                     }
-                    else Unsubscribe(g);
+                    else Unsubscribe(obj);
                 }
 
                 i++;
@@ -68,18 +68,18 @@ namespace DeRail_2D.Components.Draw
         /// </summary>
         public override void DrawLogic(float deltaTime, string technique)
         {
-            foreach (DeRailObject g in Subscribers)
+            foreach (DeRailObject obj in Subscribers)
             {
-                if (g != null)
-                    g.Draw(deltaTime, false, technique);
+                if (obj != null)
+                    obj.Draw(deltaTime, false, technique);
                 else
                 {
                     if (GameState.AnyoneActive)
                     {
-                        if (!GameState.Current.ObjectManager.UnsubscribeFromDraw(g))
-                            Unsubscribe(g);
+                        if (!GameState.Current.ObjectManager.UnsubscribeFromDraw(obj))
+                            Unsubscribe(obj);
                     }
-                    else Unsubscribe(g);
+                    else Unsubscribe(obj);
                 }
             }
 

@@ -42,40 +42,40 @@ namespace DeRail_2D.Components.Draw
         public override void DrawLogic(float deltaTime)
         {
 
-            // x counts objects drawn in the current batch; it drives the batch restart below.
-            int x = 0;
+            // Counts objects drawn in the current batch; it drives the batch restart below.
+            int drawnInBatch = 0;
             Game.SpriteBatch.Begin(SpriteSortMode.Texture, BlendState.AlphaBlend);
             //Get the visible rect transformed from the camera view
             Rectangle visibleArea = DeRailGame.Instance.ViewPort.TransformedView;
             //Get all objects to draw from the objecttree
             drawBuffer = GameState.Current.ObjectManager.ObjectTree.GetObjects(ref visibleArea);
-            foreach (DeRailObject r in drawBuffer)
+            foreach (DeRailObject obj in drawBuffer)
             {
                 //If the object was registered with this drawmanager
-                if (r.DrawManager == this)
+                if (obj.DrawManager == this)
                 {
                     //End the spritebatch to render the texture
-                    if (x > 300)
+                    if (drawnInBatch > 300)
                     {
                         Game.SpriteBatch.End();
                         Game.SpriteBatch.Begin(SpriteSortMode.Texture, BlendState.AlphaBlend);
-                        x = 0;
+                        drawnInBatch = 0;
                     }
-                    // r was already read through r.DrawManager above, so a null entry has failed
-                    // before this point.
-                    if (r != null)
-                        r.Draw(deltaTime, true);
+                    // obj was already read through obj.DrawManager above, so a null entry has
+                    // failed before this point.
+                    if (obj != null)
+                        obj.Draw(deltaTime, true);
                     else
                         //If the game is playing unsubscribe object to avoid errors
                         //otherwise don't be subscribed by this manager anymore
                         if (GameState.AnyoneActive)
                         {
-                            if (!GameState.Current.ObjectManager.UnsubscribeFromDraw(r))
-                                Unsubscribe(r);
+                            if (!GameState.Current.ObjectManager.UnsubscribeFromDraw(obj))
+                                Unsubscribe(obj);
                         }
                         else
-                            Unsubscribe(r);
-                    x++;
+                            Unsubscribe(obj);
+                    drawnInBatch++;
                 }
             }
             Game.SpriteBatch.End();
@@ -92,20 +92,20 @@ namespace DeRail_2D.Components.Draw
         {
             // This technique path draws every subscriber with no culling and no batch, so the
             // objects must set up their own drawing.
-            foreach (DeRailObject r in Subscribers)
+            foreach (DeRailObject obj in Subscribers)
             {
-                if (r != null)
-                    r.Draw(deltaTime, false ,technique);
+                if (obj != null)
+                    obj.Draw(deltaTime, false ,technique);
                 else
                     //If the game is playing unsubscribe object to avoid errors
                     //otherwise don't be subscribed by this manager anymore
                     if (GameState.AnyoneActive)
                     {
-                        if (!GameState.Current.ObjectManager.UnsubscribeFromDraw(r))
-                            Unsubscribe(r);
+                        if (!GameState.Current.ObjectManager.UnsubscribeFromDraw(obj))
+                            Unsubscribe(obj);
                     }
                     else
-                        Unsubscribe(r);
+                        Unsubscribe(obj);
             }
 
             base.DrawLogic(deltaTime, technique);
