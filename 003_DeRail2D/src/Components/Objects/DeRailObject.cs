@@ -67,12 +67,12 @@ namespace DeRail_2D.Components.Objects
 
         public virtual Rectangle CalculateTransformedBoundingRectangle(Vector2 position)
         {
-            Rectangle tmp = BoundingRectangle;
+            Rectangle transformed = BoundingRectangle;
             // Position is cut to whole units (truncated toward zero) before the offset, so
             // fractional movement can leave the rectangle one unit behind the true position.
-            tmp.X += (int)position.X;
-            tmp.Y += (int)position.Y;
-            return tmp;
+            transformed.X += (int)position.X;
+            transformed.Y += (int)position.Y;
+            return transformed;
         }
         public virtual BoundingSphere CalculateTransformedBoundingSphere(Vector3 position)
         {

@@ -82,15 +82,15 @@ namespace DeRail_2D.Utils.UpdateTree
             // The count is read under the mutex so the read does not interleave with nodes
             // changing it.
             UpdatingMutex.WaitOne();
-            int upd = UpdatingNodes;
+            int stillUpdating = UpdatingNodes;
             UpdatingMutex.Set();
-            while (upd > 0)
+            while (stillUpdating > 0)
             {
                 // Sleep(0) gives up the rest of the time slice while waiting for UpdatingNodes to
                 // reach zero.
                 Thread.Sleep(0); // yield
                 UpdatingMutex.WaitOne();
-                upd = UpdatingNodes;
+                stillUpdating = UpdatingNodes;
                 UpdatingMutex.Set();
             }
             // Only measured after the wait loop, so it includes worker time rather than just the

@@ -97,11 +97,11 @@ namespace DeRail_2D.Utils.UpdateTree
                     ObjectsMutex.Set();
                     return numObjects;
                 }
-                int num = 0;
+                int total = 0;
                 ChildrenMutex.WaitOne();
-                if (Children != null) foreach (UpdateTreeNode n in Children) num += n.NumberOfObjects;
+                if (Children != null) foreach (UpdateTreeNode child in Children) total += child.NumberOfObjects;
                 ChildrenMutex.Set();
-                return num;
+                return total;
             }
         }
 
@@ -117,7 +117,7 @@ namespace DeRail_2D.Utils.UpdateTree
                 if (Leaf) return AvgUpdateTime;
                 float time = 0f;
                 ChildrenMutex.WaitOne();
-                if (Children != null) foreach (UpdateTreeNode n in Children) time += n.AverageUpdateTime;
+                if (Children != null) foreach (UpdateTreeNode child in Children) time += child.AverageUpdateTime;
                 ChildrenMutex.Set();
                 if (time > 0) return (time / Children.Count);
                 return 0f;
@@ -287,10 +287,10 @@ namespace DeRail_2D.Utils.UpdateTree
             ObjectsMutex.WaitOne();
             if (Objects != null)
             {
-                foreach (DeRailObject o in Objects)
+                foreach (DeRailObject obj in Objects)
                 {
-                    if (o != null)
-                        o.Update(DeltaTime);
+                    if (obj != null)
+                        obj.Update(DeltaTime);
                 }
             }
             ObjectsMutex.Set();

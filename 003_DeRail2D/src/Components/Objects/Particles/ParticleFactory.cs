@@ -149,27 +149,27 @@ namespace DeRail_2D.Components.Objects.Particles
             // Rounded up below, e.g. 100 instances with 1 texel each give 100 clusters.
             float clusters = (float)instances / (float)valuespertexel;
 
-            int tempClusterX = (int)clusters;
-            if (clusters - tempClusterX > 0.0f)
-                tempClusterX++;
+            int clusterCount = (int)clusters;
+            if (clusters - clusterCount > 0.0f)
+                clusterCount++;
 
             // Side length is the ceiling of the square root of the cluster count, e.g. 100 gives
             // 10 and 101 gives 11.
-            float tempClusterY = (float)Math.Sqrt(tempClusterX);
-            int tempClusterYInt = (int)tempClusterY;
-            if (tempClusterY - tempClusterYInt > 0.0f)
-                tempClusterYInt++;
+            float exactSide = (float)Math.Sqrt(clusterCount);
+            int side = (int)exactSide;
+            if (exactSide - side > 0.0f)
+                side++;
 
             // Example: side 10 and 2 texels per instance give Instances (10, 20), a 20x20 texture,
             // and size 400.
-            Instances = new Vector2(tempClusterYInt, tempClusterYInt * valuespertexel);
+            Instances = new Vector2(side, side * valuespertexel);
             InstanceDeltas = new Vector2(1.0f / Instances.X, 1 / Instances.Y);
-            ValueDelta = 1.0f / (tempClusterYInt * valuespertexel);
+            ValueDelta = 1.0f / (side * valuespertexel);
 
-            size = tempClusterYInt * valuespertexel * (tempClusterYInt * valuespertexel);
+            size = side * valuespertexel * (side * valuespertexel);
             return new Texture2D(gd,
-                tempClusterYInt * valuespertexel,
-                tempClusterYInt * valuespertexel,
+                side * valuespertexel,
+                side * valuespertexel,
                 false, format);
         }
     }

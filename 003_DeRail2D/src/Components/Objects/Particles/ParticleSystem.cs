@@ -32,29 +32,29 @@ namespace DeRail_2D.Components.Objects.Particles
         public Vector3 ScaleFactor = Vector3.One;
         protected bool HasActiveParticles = false;
 
-        public ParticleSystem(GraphicsDevice gd, Effect effect, Texture2D texture, Vector2 position, int num)
+        public ParticleSystem(GraphicsDevice gd, Effect effect, Texture2D texture, Vector2 position, int maxParticles)
         {
-            Particles = new List<Particle>(num);
+            Particles = new List<Particle>(maxParticles);
             GraphicsDevice = gd;
 
             Effect = effect;
             Vector2 WorldInstances;
             Vector2 WorldInstanceDeltas;
-            int instances;
+            int worldTexels;
             float valueDelta;
             // Both textures of a pair are created with identical arguments, so the out values of
             // the second call match the first and only one set is kept.
-            WorldsTexture[0] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Vector2, num, 16, 2, out instances, out WorldInstances, out WorldInstanceDeltas, out valueDelta);
-            WorldsTexture[1] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Vector2, num, 16, 2, out instances, out WorldInstances, out WorldInstanceDeltas, out valueDelta);
-            WorldsData = new Vector2[instances];
+            WorldsTexture[0] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Vector2, maxParticles, 16, 2, out worldTexels, out WorldInstances, out WorldInstanceDeltas, out valueDelta);
+            WorldsTexture[1] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Vector2, maxParticles, 16, 2, out worldTexels, out WorldInstances, out WorldInstanceDeltas, out valueDelta);
+            WorldsData = new Vector2[worldTexels];
 
             Vector2 AlphaInstances;
             Vector2 AlphaInstanceDeltas;
-            int alphaInstances;
-            float alphaHalfPixel;
-            AlphasTexture[0] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Single, num, 1, 1, out alphaInstances, out AlphaInstances, out AlphaInstanceDeltas, out alphaHalfPixel);
-            AlphasTexture[1] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Single, num, 1, 1, out alphaInstances, out AlphaInstances, out AlphaInstanceDeltas, out alphaHalfPixel);
-            AlphasData = new float[alphaInstances];
+            int alphaTexels;
+            float alphaValueDelta;
+            AlphasTexture[0] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Single, maxParticles, 1, 1, out alphaTexels, out AlphaInstances, out AlphaInstanceDeltas, out alphaValueDelta);
+            AlphasTexture[1] = ParticleFactory.CreateStorageTexture(gd, SurfaceFormat.Single, maxParticles, 1, 1, out alphaTexels, out AlphaInstances, out AlphaInstanceDeltas, out alphaValueDelta);
+            AlphasData = new float[alphaTexels];
 
             SetTexture(texture);
 
@@ -74,7 +74,7 @@ namespace DeRail_2D.Components.Objects.Particles
             Effect.Parameters["WorldValueDelta"].SetValue(valueDelta);
             // Half of the per-instance texel step, passed alongside the full step.
             Effect.Parameters["W_HP"].SetValue(valueDelta * 0.5f);
-            Effect.Parameters["A_HP"].SetValue(alphaHalfPixel * 0.5f);
+            Effect.Parameters["A_HP"].SetValue(alphaValueDelta * 0.5f);
 
             Effect.Parameters["AlphaInstances"].SetValue(AlphaInstances);
             Effect.Parameters["AlphaInstanceDeltas"].SetValue(AlphaInstanceDeltas);
@@ -178,10 +178,10 @@ namespace DeRail_2D.Components.Objects.Particles
             base.Draw(deltaTime);
         }
 
-        protected virtual void DrawCurrentBatch(int num)
+        protected virtual void DrawCurrentBatch(int count)
         {
             // Zero counts and counts beyond one batch are ignored.
-            if (num < 1 || num > ParticleFactory.BatchSize)
+            if (count < 1 || count > ParticleFactory.BatchSize)
                 return;
 
             WorldsTexture[bufferinuse].SetData(WorldsData);
@@ -196,7 +196,7 @@ namespace DeRail_2D.Components.Objects.Particles
             // Each particle uses four vertices and two triangles.
             GraphicsDevice.DrawIndexedPrimitives(
                 PrimitiveType.TriangleList, 0, 0,
-                4 * num, 0, 2 * num);
+                4 * count, 0, 2 * count);
 
         }
     }
