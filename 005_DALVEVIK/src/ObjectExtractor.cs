@@ -99,19 +99,19 @@ namespace DALVEVIK
                         // horizontal side.
                         if (l2[i].Position.X > current.Position.X)
                         {
-                            ((WorldObject)current).collisionTypes.Remove(CollisionTypes.Right);
+                            current.collisionTypes.Remove(CollisionTypes.Right);
                         }
                         else if (l2[i].Position.X < current.Position.X)
                         {
-                            ((WorldObject)current).collisionTypes.Remove(CollisionTypes.Left);
+                            current.collisionTypes.Remove(CollisionTypes.Left);
                         }
                         else if (l2[i].Position.Y > current.Position.Y)
                         {
-                            ((WorldObject)current).collisionTypes.Remove(CollisionTypes.Bottom);
+                            current.collisionTypes.Remove(CollisionTypes.Bottom);
                         }
                         else if (l2[i].Position.Y < current.Position.Y)
                         {
-                            ((WorldObject)current).collisionTypes.Remove(CollisionTypes.Top);
+                            current.collisionTypes.Remove(CollisionTypes.Top);
                         }
                     }
                 }

@@ -848,7 +848,7 @@ namespace DALVEVIK.GameStates
             SpriteBatch.Draw(ProgressBG, pos, Color.White);
             // The bar is 256 px wide at most. Its width is 256 / Length * Position + 1, so Length
             // 60 and Position 30 give 129 px. With no current pace it is drawn full.
-            SpriteBatch.Draw(Progress, new Rectangle(( int) (x),(int)(y),
+            SpriteBatch.Draw(Progress, new Rectangle(x, y,
                 PaceMaker.Instance.Current == null ? 256 : (int)((256.0f / PaceMaker.Instance.Current.Length) * PaceMaker.Instance.Current.Position + 1),24), Color.White);
             SpriteBatch.Draw(ProgressOverlay, pos, Color.White);
             SpriteBatch.End();

@@ -117,20 +117,20 @@ namespace DALVEVIK.Objects
             // When facing right, the arms keep their previous Position.
             if (Cat.Current.effect == SpriteEffects.FlipHorizontally) // Facing left
             {
-                Position = new Vector2((float)Cat.Current.Position.X, (float)Cat.Current.Position.Y) + _arms_Loffset;
-                _head.Position = new Vector2((float)Cat.Current.Position.X, (float)Cat.Current.Position.Y) + _head_Loffset;
-                _weapon.Position = new Vector2((float)Cat.Current.Position.X, (float)Cat.Current.Position.Y) + _weapon_Loffset;
+                Position = new Vector2(Cat.Current.Position.X, Cat.Current.Position.Y) + _arms_Loffset;
+                _head.Position = new Vector2(Cat.Current.Position.X, Cat.Current.Position.Y) + _head_Loffset;
+                _weapon.Position = new Vector2(Cat.Current.Position.X, Cat.Current.Position.Y) + _weapon_Loffset;
                 // The left-facing weapon sprite is mirrored, so a further PI keeps it aimed along
                 // the same line.
                 _weapon.rotation -= PI;
                 _weapon.Animation = "Left";
                 _weapon.rotationPoint = _weapon_LrotPoint;
-                _paw.Position = new Vector2((float)Cat.Current.Position.X, (float)Cat.Current.Position.Y) + _arms_Loffset;
+                _paw.Position = new Vector2(Cat.Current.Position.X, Cat.Current.Position.Y) + _arms_Loffset;
             }
             else
             {
-                _head.Position = new Vector2((float)Cat.Current.Position.X, (float)Cat.Current.Position.Y) + _head_Roffset;
-                _weapon.Position = new Vector2((float)Cat.Current.Position.X, (float)Cat.Current.Position.Y) + _weapon_Roffset;
+                _head.Position = new Vector2(Cat.Current.Position.X, Cat.Current.Position.Y) + _head_Roffset;
+                _weapon.Position = new Vector2(Cat.Current.Position.X, Cat.Current.Position.Y) + _weapon_Roffset;
                 _weapon.rotationPoint = _weapon_RrotPoint;
                 _weapon.Animation = "Right";
             }

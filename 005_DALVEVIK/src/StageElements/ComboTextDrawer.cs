@@ -87,7 +87,7 @@ namespace DALVEVIK.StageElements
         public void AddText(string text, float time, float scale, Vector2 position)
         {
             // Scale is capped at 5 so one huge combo cannot fill the screen.
-            texts.Add(new ComboTextInfo(text, time, (float)System.Math.Min(scale, 5), position));
+            texts.Add(new ComboTextInfo(text, time, System.Math.Min(scale, 5), position));
             Vector2 displacement = Vector2.Zero;
             // Walks from the newest text back. Each older text overlapping the one above it is
             // pushed 30×scale above it, cascading until the first gap. With scale 1, overlap means
