@@ -335,13 +335,11 @@ public static class CollitionDetSAP
             // Kept so the midpoint pass can be undone if it finds no collision.
             Vector2 previous = toTest.Center;
 
-			//Step 1:
 			//If the previous and current pos are more then 1 position's width/height apart
 			//calculate a middle position.
 			if(System.Math.Abs(toTest.Center.X - toTest.Oldpos.X) > toTest.HalfWidth ||
 				System.Math.Abs(toTest.Center.Y - toTest.Oldpos.Y) > toTest.HalfHeight)
 			{
-				//Step 2:
 				//If the previous and current pos are more then 2 position's width/height apart
 				//don't calculate the middle. The character will be stuck in any case.
 				if(System.Math.Abs(toTest.Center.X - toTest.Oldpos.X) > toTest.HalfWidth * 2)
@@ -351,7 +349,6 @@ public static class CollitionDetSAP
 					return;
 				}
 
-				//Step 3
 				toTest.Center = new Vector2(MathHelper.Lerp(toTest.Oldpos.X, toTest.Center.X, 0.50f), 
 					MathHelper.Lerp(toTest.Oldpos.Y, toTest.Center.Y, 0.50f));
 
