@@ -21,30 +21,30 @@ namespace DALVEVIK.Pacing
         /// <summary>
         /// usage: 1.00: SpawnTazer(10,0,0) or 1.00: SpawnAlien()
         /// </summary>
-        public static PaceQue Instanciate(string s)
+        public static PaceQue Instanciate(string line)
         {
-            string instr = "";
+            string typeName = "";
 
             try
             {
-                string st = s.Substring(0, s.IndexOf(":"));
+                string timeText = line.Substring(0, line.IndexOf(":"));
 
                 // The invariant culture makes the time always use '.' as the decimal separator.
-                float f = float.Parse(st, System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
-                string Ques = s.Substring(s.IndexOf(":") + 1, s.IndexOf("(") - 1 - s.IndexOf(":"));
-                s = s.Substring(s.IndexOf(":") + Ques.Length + 1);
+                float timing = float.Parse(timeText, System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
+                string queName = line.Substring(line.IndexOf(":") + 1, line.IndexOf("(") - 1 - line.IndexOf(":"));
+                line = line.Substring(line.IndexOf(":") + queName.Length + 1);
 
                 // Leaves only the argument text, with the parentheses and outer spaces removed.
-                s = s.Trim(new char[3] { '(', ')', ' ' });
+                line = line.Trim(new char[3] { '(', ')', ' ' });
 
                 // The name may follow the colon after a space, as in the usage above.
-                instr = "DALVEVIK.Pacing." + Ques.Trim() + "Que";
+                typeName = "DALVEVIK.Pacing." + queName.Trim() + "Que";
 
-                Type t = Type.GetType(instr);
+                Type queType = Type.GetType(typeName);
 
-                System.Reflection.ConstructorInfo constructorInfoObj = t.GetConstructor(
+                System.Reflection.ConstructorInfo constructor = queType.GetConstructor(
                                     new Type[2] { typeof(float), typeof (string)});
-                return (PaceQue)constructorInfoObj.Invoke(new object[2] { f, s }); // Constructor called
+                return (PaceQue)constructor.Invoke(new object[2] { timing, line }); // Constructor called
             }
             catch (Exception)
             {
@@ -98,13 +98,13 @@ namespace DALVEVIK.Pacing
             }
             else if (PowerUpNames.Count > 0)
             {
-                int n;
-                foreach (string s in PowerUpNames)
+                int id;
+                foreach (string name in PowerUpNames)
                 {
                     // Names that do not resolve (a negative ID) are dropped.
-                    n = StageElements.AutomaticGravityGunBlock.GetId(s);
-                    if (n >= 0)
-                        PowerUps.Add(n);
+                    id = StageElements.AutomaticGravityGunBlock.GetId(name);
+                    if (id >= 0)
+                        PowerUps.Add(id);
                 }
 
                 if (PowerUps.Count > 1)
