@@ -457,7 +457,7 @@ namespace DALVEVIK.GameStates
                 // amountofLines.
                 if (newLine.Collidable != SAPRectangle.CollType.LADDER)
                 {
-                    CollitionDetSAP.addBigG(newLine);
+                    CollitionDetSAP.addStrip(newLine);
                     amountofLines++;
                 }
                 else

@@ -14,7 +14,7 @@ public static class CollitionDetSAP
 
         private static Dictionary<int, SAPRectangle> blocks = new Dictionary<int, SAPRectangle>();
 
-        private static Dictionary<int, SAPRectangle> bigG = new Dictionary<int, SAPRectangle>();
+        private static Dictionary<int, SAPRectangle> strips = new Dictionary<int, SAPRectangle>();
         private static int indexInt = 0;
         private static int indexLadderInt = 0;
 
@@ -30,36 +30,36 @@ public static class CollitionDetSAP
         private static float bucketHeight;
         private static Vector2 mapSize;
 
-        public static List<int> getID(SAPRectangle s)
+        public static List<int> getID(SAPRectangle rect)
         {
-            List<int> Bucketss = new List<int>();
+            List<int> bucketIds = new List<int>();
             // test all 4 points
-            int id = (int)System.Math.Floor((s.Center.X - s.HalfWidth - offsetBucket.X) / bucketWidth) + (int)System.Math.Floor((s.Center.Y - s.HalfHeight - offsetBucket.Y) / bucketHeight) * (int)(mapSize.X / bucketWidth);
-            int id2 = (int)System.Math.Floor((s.Center.X + s.HalfWidth - offsetBucket.X) / bucketWidth) + (int)System.Math.Floor((s.Center.Y - s.HalfHeight - offsetBucket.Y) / bucketHeight) * (int)(mapSize.X / bucketWidth);
-            int id3 = (int)System.Math.Floor((s.Center.X - s.HalfWidth - offsetBucket.X) / bucketWidth) + (int)System.Math.Floor((s.Center.Y + s.HalfHeight - offsetBucket.Y) / bucketHeight) * (int)(mapSize.X / bucketWidth);
-            int id4 = (int)System.Math.Floor((s.Center.X + s.HalfWidth - offsetBucket.X) / bucketWidth) + (int)System.Math.Floor((s.Center.Y + s.HalfHeight - offsetBucket.Y) / bucketHeight) * (int)(mapSize.X / bucketWidth);
+            int topLeft = (int)System.Math.Floor((rect.Center.X - rect.HalfWidth - offsetBucket.X) / bucketWidth) + (int)System.Math.Floor((rect.Center.Y - rect.HalfHeight - offsetBucket.Y) / bucketHeight) * (int)(mapSize.X / bucketWidth);
+            int topRight = (int)System.Math.Floor((rect.Center.X + rect.HalfWidth - offsetBucket.X) / bucketWidth) + (int)System.Math.Floor((rect.Center.Y - rect.HalfHeight - offsetBucket.Y) / bucketHeight) * (int)(mapSize.X / bucketWidth);
+            int bottomLeft = (int)System.Math.Floor((rect.Center.X - rect.HalfWidth - offsetBucket.X) / bucketWidth) + (int)System.Math.Floor((rect.Center.Y + rect.HalfHeight - offsetBucket.Y) / bucketHeight) * (int)(mapSize.X / bucketWidth);
+            int bottomRight = (int)System.Math.Floor((rect.Center.X + rect.HalfWidth - offsetBucket.X) / bucketWidth) + (int)System.Math.Floor((rect.Center.Y + rect.HalfHeight - offsetBucket.Y) / bucketHeight) * (int)(mapSize.X / bucketWidth);
 
-            //Adding blocks to Bucketss
-            Bucketss.Add(id);
+            //Adding blocks to bucketIds
+            bucketIds.Add(topLeft);
             // Up to four corner ids are collected without duplicates; a rectangle smaller than a
             // bucket usually gives one id.
-            if (!Bucketss.Contains(id2))
-                Bucketss.Add(id2);
-            if (!Bucketss.Contains(id3))
-                Bucketss.Add(id3);
-            if (!Bucketss.Contains(id4))
-                Bucketss.Add(id4);
+            if (!bucketIds.Contains(topRight))
+                bucketIds.Add(topRight);
+            if (!bucketIds.Contains(bottomLeft))
+                bucketIds.Add(bottomLeft);
+            if (!bucketIds.Contains(bottomRight))
+                bucketIds.Add(bottomRight);
 
-            return Bucketss;
+            return bucketIds;
         }
 
-        public static void addID(List<int> buckets, SAPRectangle s)
+        public static void addID(List<int> buckets, SAPRectangle rect)
         {
             foreach (int i in buckets)
             {
                 // Ids outside the grid are skipped; the rectangle still goes in its other buckets.
                 if (Buckets.ContainsKey(i))
-                    Buckets[i].Add(s);
+                    Buckets[i].Add(rect);
                 else //due to unknown reasons there are lines outside the boundaries
                     continue;
             }
@@ -112,31 +112,31 @@ public static class CollitionDetSAP
         private static float bucketHeightD;
 
 
-        public static List<int> getIDD(SAPRectangle s)
+        public static List<int> getIDD(SAPRectangle rect)
         {
-            List<int> Bucketss = new List<int>();
+            List<int> bucketIds = new List<int>();
             // test all 4 points
-            int id = (int)System.Math.Floor((s.Center.X - s.HalfWidth - offsetBucketDynamic.X) / bucketWidthD) + (int)System.Math.Floor((s.Center.Y - s.HalfHeight - offsetBucketDynamic.Y) / bucketHeightD) * (int)(mapSize.X / bucketWidth);
-            int id2 = (int)System.Math.Floor((s.Center.X + s.HalfWidth - offsetBucketDynamic.X) / bucketWidthD) + (int)System.Math.Floor((s.Center.Y - s.HalfHeight - offsetBucketDynamic.Y) / bucketHeightD) * (int)(mapSize.X / bucketWidth);
-            int id3 = (int)System.Math.Floor((s.Center.X - s.HalfWidth - offsetBucketDynamic.X) / bucketWidthD) + (int)System.Math.Floor((s.Center.Y + s.HalfHeight - offsetBucketDynamic.Y) / bucketHeightD) * (int)(mapSize.X / bucketWidth);
-            int id4 = (int)System.Math.Floor((s.Center.X + s.HalfWidth - offsetBucketDynamic.X) / bucketWidthD) + (int)System.Math.Floor((s.Center.Y + s.HalfHeight - offsetBucketDynamic.Y) / bucketHeightD) * (int)(mapSize.X / bucketWidth);
+            int topLeft = (int)System.Math.Floor((rect.Center.X - rect.HalfWidth - offsetBucketDynamic.X) / bucketWidthD) + (int)System.Math.Floor((rect.Center.Y - rect.HalfHeight - offsetBucketDynamic.Y) / bucketHeightD) * (int)(mapSize.X / bucketWidth);
+            int topRight = (int)System.Math.Floor((rect.Center.X + rect.HalfWidth - offsetBucketDynamic.X) / bucketWidthD) + (int)System.Math.Floor((rect.Center.Y - rect.HalfHeight - offsetBucketDynamic.Y) / bucketHeightD) * (int)(mapSize.X / bucketWidth);
+            int bottomLeft = (int)System.Math.Floor((rect.Center.X - rect.HalfWidth - offsetBucketDynamic.X) / bucketWidthD) + (int)System.Math.Floor((rect.Center.Y + rect.HalfHeight - offsetBucketDynamic.Y) / bucketHeightD) * (int)(mapSize.X / bucketWidth);
+            int bottomRight = (int)System.Math.Floor((rect.Center.X + rect.HalfWidth - offsetBucketDynamic.X) / bucketWidthD) + (int)System.Math.Floor((rect.Center.Y + rect.HalfHeight - offsetBucketDynamic.Y) / bucketHeightD) * (int)(mapSize.X / bucketWidth);
 
-            Bucketss.Add(id);
-            if (!Bucketss.Contains(id2))
-                Bucketss.Add(id2);
-            if (!Bucketss.Contains(id3))
-                Bucketss.Add(id3);
-            if (!Bucketss.Contains(id4))
-                Bucketss.Add(id4);
+            bucketIds.Add(topLeft);
+            if (!bucketIds.Contains(topRight))
+                bucketIds.Add(topRight);
+            if (!bucketIds.Contains(bottomLeft))
+                bucketIds.Add(bottomLeft);
+            if (!bucketIds.Contains(bottomRight))
+                bucketIds.Add(bottomRight);
 
-            return Bucketss;
+            return bucketIds;
         }
-        public static void addIDD(List<int> buckets, SAPRectangle s)
+        public static void addIDD(List<int> buckets, SAPRectangle rect)
         {
             foreach (int i in buckets)
             {
                 if (BucketsDynamic.ContainsKey(i))
-                    BucketsDynamic[i].Add(s);
+                    BucketsDynamic[i].Add(rect);
                 else //due to unknown reasons there are lines outside the boundaries
                     continue;
             }
@@ -245,7 +245,7 @@ public static class CollitionDetSAP
 
         public static void addLadder(SAPRectangle sr)
         {
-            // Ladder ids count up separately from line, block and bigG ids.
+            // Ladder ids count up separately from line, block and strip ids.
             ladders.Add(indexLadderInt++, sr);
         }
 
@@ -270,20 +270,20 @@ public static class CollitionDetSAP
         }
         public static int addLine(SAPRectangle sr)
         {
-            // Lines, bigG entries and blocks share one counter, so their automatic ids never
+            // Lines, strips and blocks share one counter, so their automatic ids never
             // collide; explicit-index overloads can collide and then Add throws.
             lines.Add(indexInt, sr);
             addIDD(getIDD(sr), sr);
             return indexInt++;
         }
-        public static void addBigG(SAPRectangle sr, int index)
+        public static void addStrip(SAPRectangle sr, int index)
         {
-            // bigG entries are not put in buckets and are checked against every test.
-            bigG.Add(index, sr);
+            // Strips are not put in buckets and are checked against every test.
+            strips.Add(index, sr);
         }
-        public static int addBigG(SAPRectangle sr)
+        public static int addStrip(SAPRectangle sr)
         {
-            bigG.Add(indexInt, sr);
+            strips.Add(indexInt, sr);
             return indexInt++;
         }
         public static void addBlock(SAPRectangle sr, int index)
@@ -313,21 +313,21 @@ public static class CollitionDetSAP
         {
             // Bucket ids are recomputed from the block's current position, so a block moved after
             // adding would be left behind in its old buckets.
-            List<int> temp = getID(blocks[index]);
-            foreach (int i in temp)
+            List<int> bucketIds = getID(blocks[index]);
+            foreach (int i in bucketIds)
             {
                 if (Buckets.ContainsKey(i))
                     Buckets[i].Remove(blocks[index]);
             }
             blocks.Remove(index);
         }
-        public static void removeBigG(int index)
+        public static void removeStrip(int index)
         {
-            bigG.Remove(index);
+            strips.Remove(index);
         }
 
         /// <summary>
-        /// Checks the rectangle against the bigG entries, static blocks and dynamic lines, pushing
+        /// Checks the rectangle against the strips, static blocks and dynamic lines, pushing
         /// it out through sap.collition.
         /// </summary>
         public static void collide(ref SAPRectangle toTest)
@@ -356,7 +356,7 @@ public static class CollitionDetSAP
 				float oldX = toTest.Center.X;
 				float oldY = toTest.Center.Y;
 
-				foreach (SAPRectangle line in bigG.Values)
+				foreach (SAPRectangle line in strips.Values)
 				{
 					sap.collition(ref toTest, line);
 				}
@@ -394,8 +394,8 @@ public static class CollitionDetSAP
             // No hit at the midpoint: go back to the real position and do the normal checks.
             toTest.Center = previous;
             
-            List<int> buckets2 = getID(toTest);
-            foreach (int i in buckets2)
+            List<int> staticBuckets = getID(toTest);
+            foreach (int i in staticBuckets)
             {
                 if (Buckets.ContainsKey(i))
                     foreach (SAPRectangle line in Buckets[i])
@@ -404,8 +404,8 @@ public static class CollitionDetSAP
                     }
             }
             
-            List<int> bucketLists = getIDD(toTest);
-            foreach (int i in bucketLists)
+            List<int> dynamicBuckets = getIDD(toTest);
+            foreach (int i in dynamicBuckets)
             {
                 if (BucketsDynamic.ContainsKey(i))
                     foreach (SAPRectangle line in BucketsDynamic[i])
@@ -413,7 +413,7 @@ public static class CollitionDetSAP
                         sap.collition(ref toTest, line);
                     }
             }
-            foreach (SAPRectangle line in bigG.Values)
+            foreach (SAPRectangle line in strips.Values)
             {
                 sap.collition(ref toTest, line);
             }
@@ -423,7 +423,7 @@ public static class CollitionDetSAP
         /// </summary>
         public static void clearLines()
         {
-            bigG.Clear();
+            strips.Clear();
             lines.Clear();
             ladders.Clear();
             blocks.Clear();
