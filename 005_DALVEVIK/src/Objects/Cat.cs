@@ -79,14 +79,14 @@ namespace DALVEVIK.Objects
             base.UnRegister();
         }
 
-        public void addWeapon(WeaponBase w)
+        public void addWeapon(WeaponBase weapon)
         {
-            weapons.Add(w);
+            weapons.Add(weapon);
         }
 
-        public void removeWeapon(WeaponBase w)
+        public void removeWeapon(WeaponBase weapon)
         {
-            weapons.Remove(w);
+            weapons.Remove(weapon);
         }
         int index;
 
@@ -118,10 +118,10 @@ namespace DALVEVIK.Objects
 
             // Values from cat.txt override the field defaults for speed, invincibility and freeze
             // time.
-            CatParams par = (CatParams)ObjectAnalyzer.FillObjectWithSettings(typeof(CatParams), "Content/Params/cat.txt");
-            this.Speed = par.Speed;
-            this.invincibleTime = par.invincibleTime;
-            this.freezeTime = par.freezingTime;
+            CatParams catParams = (CatParams)ObjectAnalyzer.FillObjectWithSettings(typeof(CatParams), "Content/Params/cat.txt");
+            this.Speed = catParams.Speed;
+            this.invincibleTime = catParams.invincibleTime;
+            this.freezeTime = catParams.freezingTime;
         }
         bool notCollide = false;
         private float vely;
@@ -190,11 +190,11 @@ namespace DALVEVIK.Objects
                     ObjectManager.RemoveObject(weapons[i]);
                     removeWeapon(weapons[i]);
                     WeaponBase.resetCurrentActive();
-                    Sprite spr = SpriteManager.Instance.GetSprite("GravityBullet");
-                    Rectangle r = new Rectangle(-25, -25, 50, 50);
-                    WeaponBase w = new WeaponBase(spr, spr, "GravityBullet", r, 10, Cat.Current, WeaponSettings.Get("AGravityGun"));
-                    ObjectManager.RegisterObject(w);
-                    this.addWeapon(w);
+                    Sprite bulletSprite = SpriteManager.Instance.GetSprite("GravityBullet");
+                    Rectangle bulletBounds = new Rectangle(-25, -25, 50, 50);
+                    WeaponBase weapon = new WeaponBase(bulletSprite, bulletSprite, "GravityBullet", bulletBounds, 10, Cat.Current, WeaponSettings.Get("AGravityGun"));
+                    ObjectManager.RegisterObject(weapon);
+                    this.addWeapon(weapon);
 
                     return;
                 }
@@ -215,11 +215,11 @@ namespace DALVEVIK.Objects
                     ObjectManager.RemoveObject(weapons[i]);
                     removeWeapon(weapons[i]);
                     WeaponBase.resetCurrentActive();
-                    Sprite spr = SpriteManager.Instance.GetSprite("GravityBullet");
-                    Rectangle r = new Rectangle(-25, -25, 50, 50);
-                    WeaponBase w = new WeaponBase(spr, spr, "GravityBullet", r, 10, Cat.Current,WeaponSettings.Get("GravityGun"));
-                    ObjectManager.RegisterObject(w);
-                    this.addWeapon(w);
+                    Sprite bulletSprite = SpriteManager.Instance.GetSprite("GravityBullet");
+                    Rectangle bulletBounds = new Rectangle(-25, -25, 50, 50);
+                    WeaponBase weapon = new WeaponBase(bulletSprite, bulletSprite, "GravityBullet", bulletBounds, 10, Cat.Current,WeaponSettings.Get("GravityGun"));
+                    ObjectManager.RegisterObject(weapon);
+                    this.addWeapon(weapon);
                     return;
                 }
             }
@@ -404,7 +404,7 @@ namespace DALVEVIK.Objects
 
             Vector2 appliedAcc = Vector2.Zero;
             Vector2 appliedForce = Vector2.Zero;
-            Vector2 appliedforce2;
+            Vector2 fallVelocity;
             Vector2 grav;
             // Gravity applies only when not climbing; on a ladder the input velocity is used as
             // is.
@@ -412,14 +412,14 @@ namespace DALVEVIK.Objects
             {
                 this.ApplyPhysics(ref appliedForce);
 
-                appliedforce2 = new Vector2(0, Velocity.Y);
+                fallVelocity = new Vector2(0, Velocity.Y);
                 grav = Physics.GravityForce2D(Mass);
 
                 appliedForce += grav;
                 appliedAcc = Physics.CalcAcceleration(appliedForce, Mass);
-                appliedforce2 = Physics.CalcVelocity(appliedforce2, appliedAcc);
-                appliedforce2.X = appliedforce2.X + Velocity.X;
-                newvel = appliedforce2;
+                fallVelocity = Physics.CalcVelocity(fallVelocity, appliedAcc);
+                fallVelocity.X = fallVelocity.X + Velocity.X;
+                newvel = fallVelocity;
             }
             newpos = newpos + newvel * dt;
             // Leaves the ground only after drifting more than 1 unit from the last floor position,
