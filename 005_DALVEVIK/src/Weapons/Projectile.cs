@@ -95,22 +95,22 @@ namespace DALVEVIK.Weapons
             }
         }
 
-        public void SetSettings(DALVEVIK.Settings.WeaponSettings s)
+        public void SetSettings(DALVEVIK.Settings.WeaponSettings settings)
         {
             //Copying to self variables.
-            this.AffectedByGravity = s.AffectedByGravity;
-            this.IsGravityBullet = s.GravityWeapon;
-            this.Radius = s.Radius;
-            this.Force = s.Force;
-            this.IgnoreDirectionForce = s.IgnoreDirectionForce;
-            this.ForceLevel = s.ForceLevel;
-            this.Bouncing = s.Bouncing;
-            this.Time = s.BulletTime;
-            this.Timed = s.TimedBullet;
-            this.Mass = s.Mass;
-            this.Damage = s.Damage;
-            this.Name = s.Name;
-            this.OneEnemyHit = s.OneEnemyHit;
+            this.AffectedByGravity = settings.AffectedByGravity;
+            this.IsGravityBullet = settings.GravityWeapon;
+            this.Radius = settings.Radius;
+            this.Force = settings.Force;
+            this.IgnoreDirectionForce = settings.IgnoreDirectionForce;
+            this.ForceLevel = settings.ForceLevel;
+            this.Bouncing = settings.Bouncing;
+            this.Time = settings.BulletTime;
+            this.Timed = settings.TimedBullet;
+            this.Mass = settings.Mass;
+            this.Damage = settings.Damage;
+            this.Name = settings.Name;
+            this.OneEnemyHit = settings.OneEnemyHit;
         }
 
 
@@ -315,23 +315,23 @@ namespace DALVEVIK.Weapons
                         {
                             continue;
                         }
-                        EnemyBase enemy2 = enemyObj as EnemyBase;
-                        if (enemy2 != null)
+                        EnemyBase nearbyEnemy = enemyObj as EnemyBase;
+                        if (nearbyEnemy != null)
                         {
-                            enemy2.HasControl = false;
-                            enemy2.ExternalForces = Vector2.Normalize(Velocity) * Force + IgnoreDirectionForce;
-                            enemy2.ExternalForces *= enemy2.ForceAdjustment[(int)MathHelper.Clamp(ForceLevel, 
-                                                                     0, enemy2.ForceAdjustment.Count() - 1)];
+                            nearbyEnemy.HasControl = false;
+                            nearbyEnemy.ExternalForces = Vector2.Normalize(Velocity) * Force + IgnoreDirectionForce;
+                            nearbyEnemy.ExternalForces *= nearbyEnemy.ForceAdjustment[(int)MathHelper.Clamp(ForceLevel, 
+                                                                     0, nearbyEnemy.ForceAdjustment.Count() - 1)];
                             // Zero damage still lets TakeDamage react to a hit by this weapon's
                             // name.
-                            enemy2.TakeDamage(0, Name);
+                            nearbyEnemy.TakeDamage(0, Name);
 
-                            if (ForceLevel > 0 && enemy2.Sprite.Name.Equals("granny_base") && !enemy2.Dying())
+                            if (ForceLevel > 0 && nearbyEnemy.Sprite.Name.Equals("granny_base") && !nearbyEnemy.Dying())
                             {
-                                enemy2.Animation = "DollSpin";
+                                nearbyEnemy.Animation = "DollSpin";
                             }
 
-                            if (!enemy2.FadeOut)
+                            if (!nearbyEnemy.FadeOut)
                             {
                                 hit = true;
                             }
@@ -353,12 +353,12 @@ namespace DALVEVIK.Weapons
         {
             if (!this.Active || (obj as Projectile) != null || (obj as WeaponBase) != null || (obj as Aim) != null)
             { return; }
-            bool TempTimer = false;
+            bool addedSolidSides = false;
             // Solid collision sides are added only for this call while timed life remains, and
             // removed afterwards.
             if (timeLeft > 0 && (obj as WorldObject) != null)
             {
-                TempTimer = true;
+                addedSolidSides = true;
                 this.collisionTypes.Add(StaticCollisionTypes.CT_UP);
                 this.collisionTypes.Add(StaticCollisionTypes.CT_DOWN);
                 this.collisionTypes.Add(StaticCollisionTypes.CT_LEFT);
@@ -367,7 +367,7 @@ namespace DALVEVIK.Weapons
 
             base.Collide(obj, ref newPos, ref newVelocity, currBounds, ref newBounds, objBounds);
 
-            if (TempTimer)
+            if (addedSolidSides)
             {
                 this.collisionTypes.Clear();
             }

@@ -174,19 +174,19 @@ namespace DALVEVIK.Weapons
             }
         }
         
-        public void SetSettings(Settings.WeaponSettings s)
+        public void SetSettings(Settings.WeaponSettings settings)
         {
-            this.Name = s.Name;
-            CoolDown = s.CoolDown;
-            BulletSpeed = s.BulletSpeed;
-            FireButton = s.FireButton;
-            Automatic = s.Automatic;
-            IsChargeWeapon = s.ChargeWeapon;
-            MaxCharge = s.MaxCharge;
-            MinCharge = s.MinCharge;
-            StartCharge = s.StartCharge;
-            ChargeIncrease = s.ChargeIncrease;
-            IsGravityWeapon = s.GravityWeapon;
+            this.Name = settings.Name;
+            CoolDown = settings.CoolDown;
+            BulletSpeed = settings.BulletSpeed;
+            FireButton = settings.FireButton;
+            Automatic = settings.Automatic;
+            IsChargeWeapon = settings.ChargeWeapon;
+            MaxCharge = settings.MaxCharge;
+            MinCharge = settings.MinCharge;
+            StartCharge = settings.StartCharge;
+            ChargeIncrease = settings.ChargeIncrease;
+            IsGravityWeapon = settings.GravityWeapon;
         }
 
         /// <summary>
