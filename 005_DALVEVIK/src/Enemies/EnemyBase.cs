@@ -369,8 +369,8 @@ namespace DALVEVIK.Enemies
 
                         // The same random value is used for X and Y, so particles scatter along a
                         // diagonal from 0 to 32 pixels.
-                        float whatever = (float)DeRailGame.Instance.Random.NextDouble() * 32f;
-                        Vector2 addition = new Vector2(whatever, whatever);
+                        float scatter = (float)DeRailGame.Instance.Random.NextDouble() * 32f;
+                        Vector2 addition = new Vector2(scatter, scatter);
 
                         hugparticleSystem.AddParticle(Position + addition, Vector2.Zero);
                     }
@@ -381,8 +381,8 @@ namespace DALVEVIK.Enemies
                 for (int i = 0; i < Multiplier; i++)
                 {
 
-                    float whatever = (float)DeRailGame.Instance.Random.NextDouble() * 32f;
-                    Vector2 addition = new Vector2(whatever, whatever);
+                    float scatter = (float)DeRailGame.Instance.Random.NextDouble() * 32f;
+                    Vector2 addition = new Vector2(scatter, scatter);
 
                     particleSystem.AddParticle(Position + addition, Vector2.Zero);
                 }
@@ -442,7 +442,7 @@ namespace DALVEVIK.Enemies
         {
 
 
-            SpriteAnimation Fade;
+            SpriteAnimation fadeAnimation;
 
             // While fading, physics and AI are skipped. The box leaves SAP once, the fade
             // animation starts, and the enemy is deleted when the timer drops below zero.
@@ -453,11 +453,11 @@ namespace DALVEVIK.Enemies
                 {
                     CollitionDetSAP.removeLine(index);
                     index = -1;
-                    Fade = Sprite.GetAnimation(FadeOutAnimation);
+                    fadeAnimation = Sprite.GetAnimation(FadeOutAnimation);
 
-                    if (Fade != null)
+                    if (fadeAnimation != null)
                     {
-                        Fade.Start();
+                        fadeAnimation.Start();
                         base.Animation = FadeOutAnimation;
                         seed = 0;
                     }
@@ -551,7 +551,7 @@ namespace DALVEVIK.Enemies
             Vector2 position = Position;
             Vector2 velocity = Velocity;
             Vector2 acceleration = Vector2.Zero;
-            Vector2 FinalForces = Physics.GravityForce2D(Mass);
+            Vector2 gravityForce = Physics.GravityForce2D(Mass);
             // Under control, gravity is added to the current velocity. Without control, a pending
             // external impulse plus gravity replaces the velocity for one frame, and the impulse
             // is then consumed.
@@ -562,14 +562,14 @@ namespace DALVEVIK.Enemies
                  // Example: acceleration is gravity scaled by GravityMultiplyer, times dt. At dt
                  // 0.016 and GravityMultiplyer 10, that is ten times gravity's acceleration times
                  // 0.016.
-                 acceleration = Physics.CalcAcceleration(FinalForces * GravityMultiplyer, Mass) * dt;
+                 acceleration = Physics.CalcAcceleration(gravityForce * GravityMultiplyer, Mass) * dt;
                 velocity = Physics.CalcVelocity(Velocity, acceleration);
 
 
             }
             else if(!HasControl)
             {
-                ExternalForces += Physics.CalcAcceleration(FinalForces * GravityMultiplyer, Mass) * dt;
+                ExternalForces += Physics.CalcAcceleration(gravityForce * GravityMultiplyer, Mass) * dt;
                 velocity = Physics.CalcVelocity(ExternalForces, acceleration);
                 ExternalForces = Vector2.Zero;
                 if (onGround)
