@@ -158,27 +158,27 @@ namespace DALVEVIK.StageElements
 
             base.Update(deltaTime);
             //physics
-            Vector2 prevPos = Position;
-            Vector2 prevVelocity = Velocity;
-            Vector2 prevAccel = Vector2.Zero;
+            Vector2 newPos = Position;
+            Vector2 newVelocity = Velocity;
+            Vector2 acceleration = Vector2.Zero;
             Vector2 newForce = Vector2.Zero;
 
             this.ApplyPhysics(ref newForce);
             Vector2 gravForce = Physics.GravityForce2D(Mass);
             newForce += gravForce;
-            prevAccel = Physics.CalcAcceleration(newForce, Mass);
+            acceleration = Physics.CalcAcceleration(newForce, Mass);
             // Gravity drives only the vertical speed. Horizontal speed is carried over unchanged.
-            prevVelocity = Physics.CalcVelocity(new Vector2(0, Velocity.Y), prevAccel);
-            prevVelocity.X = prevVelocity.X + Velocity.X;
-            prevPos = prevPos + prevVelocity * deltaTime;
+            newVelocity = Physics.CalcVelocity(new Vector2(0, Velocity.Y), acceleration);
+            newVelocity.X = newVelocity.X + Velocity.X;
+            newPos = newPos + newVelocity * deltaTime;
 
             //do the collition and position alterations
             Vector2 oldpos = Position;
-            Position = prevPos;
+            Position = newPos;
                 
             SapRectangle.Center = Position;
             SapRectangle.Oldpos = oldpos;
-            SapRectangle.speed = prevVelocity;
+            SapRectangle.speed = newVelocity;
 
             // The collision step may move or stop the box, so its result becomes the object's
             // position and velocity.
