@@ -284,8 +284,8 @@ namespace DALVEVIK.GameStates
                 {
                     try
                     {
-                        using (Stream sa = File.OpenRead(file))
-                            WOTs.Add((WOTileset)WOTSerializer.Deserialize(sa));
+                        using (Stream stream = File.OpenRead(file))
+                            WOTs.Add((WOTileset)WOTSerializer.Deserialize(stream));
                     }
                     catch (Exception e)
                     {
@@ -294,9 +294,9 @@ namespace DALVEVIK.GameStates
                 }
             }
 
-            int MaxObjects = 0;
-            int MaxLayers = 0;            
-            string Name = "";
+            int loadingProgress = 0;
+            int totalLoadAmount = 0;            
+            string loadingStatus = "";
 
             cathands = new CatHands();
             ObjectManager.RegisterObject(cathands);
@@ -330,7 +330,7 @@ namespace DALVEVIK.GameStates
             }
             #endregion
 
-            ObjectExtractor.ExtractObjects(ref Map, ref Tilesets, ref WOTs, ref MaxLayers, ref MaxObjects, ref Name);
+            ObjectExtractor.ExtractObjects(ref Map, ref Tilesets, ref WOTs, ref totalLoadAmount, ref loadingProgress, ref loadingStatus);
                    
             #region Mesh
 
@@ -384,12 +384,12 @@ namespace DALVEVIK.GameStates
         /// Builds one collision strip from a layer holding exactly two tiles with the same TileID.
         /// Any other tile count, or two different IDs, adds nothing.
         /// </summary>
-        public void addPhysicsLayer(TileLayer l)
+        public void addPhysicsLayer(TileLayer layer)
         {
-            if (l.Tiles.Count == 2)
+            if (layer.Tiles.Count == 2)
             {
 
-                if (l.Tiles[0].TileID != l.Tiles[1].TileID)
+                if (layer.Tiles[0].TileID != layer.Tiles[1].TileID)
                 {
                     return;
                 }
@@ -397,15 +397,15 @@ namespace DALVEVIK.GameStates
                 SAPRectangle newLine;
                 // Equal X means a vertical strip. Otherwise the strip is horizontal, and its Y
                 // comes from the first tile.
-                if (l.Tiles[0].Position.X == l.Tiles[1].Position.X)
+                if (layer.Tiles[0].Position.X == layer.Tiles[1].Position.X)
                 {
                     // A vertical ladder also places a ClimbableBlock every 32 px, from the top
                     // tile to the bottom tile inclusive. Tiles at Y 64 and 160 give blocks at 64,
                     // 96, 128 and 160.
-                    if (l.Tiles[0].TileID == 8)
+                    if (layer.Tiles[0].TileID == 8)
                     {
-                        Vector2 a = new Vector2(l.Tiles[0].Position.X, Math.Min(l.Tiles[0].Position.Y, l.Tiles[1].Position.Y));
-                        Vector2 b = new Vector2(a.X, Math.Max(l.Tiles[0].Position.Y, l.Tiles[1].Position.Y));
+                        Vector2 a = new Vector2(layer.Tiles[0].Position.X, Math.Min(layer.Tiles[0].Position.Y, layer.Tiles[1].Position.Y));
+                        Vector2 b = new Vector2(a.X, Math.Max(layer.Tiles[0].Position.Y, layer.Tiles[1].Position.Y));
                         for (float y = a.Y; y <= b.Y; y += 32f)
                         {
                             Vector2 lpos = new Vector2(a.X, y);
@@ -415,14 +415,14 @@ namespace DALVEVIK.GameStates
                     // The vertical strip is centred in X at tile X + 16 and in Y at (y1 + y2 + 32)
                     // / 2. Its extents are 16 and (max - min + 32) / 2. Tiles at X 96 and Y 64 and
                     // 160 give position (112, 128) with extents 16 and 64, covering Y 64 to 192.
-                    newLine = new SAPRectangle(new Vector2(l.Tiles[0].Position.X, Math.Min(l.Tiles[0].Position.Y, l.Tiles[1].Position.Y)) + new Vector2(16, ((l.Tiles[0].Position.Y + l.Tiles[1].Position.Y) + 32 - Math.Min(l.Tiles[0].Position.Y, l.Tiles[1].Position.Y) * 2) / 2), 16, (Math.Max(l.Tiles[0].Position.Y, l.Tiles[1].Position.Y) + 32 - Math.Min(l.Tiles[0].Position.Y, l.Tiles[1].Position.Y)) / 2f);
+                    newLine = new SAPRectangle(new Vector2(layer.Tiles[0].Position.X, Math.Min(layer.Tiles[0].Position.Y, layer.Tiles[1].Position.Y)) + new Vector2(16, ((layer.Tiles[0].Position.Y + layer.Tiles[1].Position.Y) + 32 - Math.Min(layer.Tiles[0].Position.Y, layer.Tiles[1].Position.Y) * 2) / 2), 16, (Math.Max(layer.Tiles[0].Position.Y, layer.Tiles[1].Position.Y) + 32 - Math.Min(layer.Tiles[0].Position.Y, layer.Tiles[1].Position.Y)) / 2f);
 
                 }
                 else
                 {
                     // The horizontal strip mirrors the vertical one. Tiles at Y 32 and X 0 and 96
                     // give position (64, 48) with extents 64 and 16.
-                    newLine = new SAPRectangle(new Vector2(Math.Min(l.Tiles[0].Position.X, l.Tiles[1].Position.X), l.Tiles[0].Position.Y) + new Vector2(((l.Tiles[0].Position.X + l.Tiles[1].Position.X) + 32 - Math.Min(l.Tiles[0].Position.X, l.Tiles[1].Position.X) * 2) / 2, 16), (Math.Max(l.Tiles[0].Position.X, l.Tiles[1].Position.X) + 32 - Math.Min(l.Tiles[0].Position.X, l.Tiles[1].Position.X)) / 2f, 16);
+                    newLine = new SAPRectangle(new Vector2(Math.Min(layer.Tiles[0].Position.X, layer.Tiles[1].Position.X), layer.Tiles[0].Position.Y) + new Vector2(((layer.Tiles[0].Position.X + layer.Tiles[1].Position.X) + 32 - Math.Min(layer.Tiles[0].Position.X, layer.Tiles[1].Position.X) * 2) / 2, 16), (Math.Max(layer.Tiles[0].Position.X, layer.Tiles[1].Position.X) + 32 - Math.Min(layer.Tiles[0].Position.X, layer.Tiles[1].Position.X)) / 2f, 16);
                 }
                 newLine.Friction = 1;
                 newLine.Bounce = 1;
@@ -431,7 +431,7 @@ namespace DALVEVIK.GameStates
 
                 // A TileID outside this list keeps whatever Collidable value the rectangle already
                 // had.
-                switch (l.Tiles[0].TileID)
+                switch (layer.Tiles[0].TileID)
                 {
                     case 0: //INNER CORNER
                         newLine.Collidable = SAPRectangle.CollType.INNER;
@@ -676,8 +676,8 @@ namespace DALVEVIK.GameStates
 
                 // FadeCounter runs from 2500 ms to 0, and deltaTime is scaled by 1000 to
                 // milliseconds. Opacity is 1 - counter / 2500, so at 1250 ms left it is 0.5.
-                float MaxOpacity = 1f / FadeInTimeinMiliseconds;
-                Opacity = 1 - FadeCounter * MaxOpacity;
+                float opacityPerMillisecond = 1f / FadeInTimeinMiliseconds;
+                Opacity = 1 - FadeCounter * opacityPerMillisecond;
                 FadeCounter -= deltaTime * 1000;
                 if (FadeCounter < 0)
                 {
@@ -693,8 +693,8 @@ namespace DALVEVIK.GameStates
             if (FadeSt == FadeState.FadeOut)
             {
 
-                float MaxOpacity = 1f / FadeOutTimeinMiliseconds;
-                Opacity = FadeCounter * MaxOpacity;
+                float opacityPerMillisecond = 1f / FadeOutTimeinMiliseconds;
+                Opacity = FadeCounter * opacityPerMillisecond;
                 FadeCounter -= deltaTime * 1000;
                 if (FadeCounter < 0)
                 {
