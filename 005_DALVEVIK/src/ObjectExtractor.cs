@@ -26,11 +26,11 @@ namespace DALVEVIK
         public static List<WOTileLayer> ExtractObjects(ref Tilemap map, ref List<Tileset> tilesets, ref List<WOTileset> WOT, ref int totalLoadAmount, ref int loadingProgress, ref string loadingStatus)
         {
             // World Object Tilelayer List
-            List<WOTileLayer> wotls = new List<WOTileLayer>();
+            List<WOTileLayer> objectLayers = new List<WOTileLayer>();
             // If there is no map
             if (map == null)
             {
-                return wotls;
+                return objectLayers;
             }
             // Main Try and Catch
             try
@@ -38,38 +38,38 @@ namespace DALVEVIK
                 // Reset before any layer is converted so world object numbering starts fresh for
                 // each map.
                 WorldObject.WOCount = 0;
-                List<TileLayer> tlayers = new List<TileLayer>();
+                List<TileLayer> convertedLayers = new List<TileLayer>();
                 // Each map layer counts one unit of load progress, advanced at the end of each
                 // pass below.
                 totalLoadAmount += map.NumLayers;
 
                 // My Wall Code is TERRIBLE!!!
                 bool found;
-                foreach (TileLayer l in map.TileLayers)
+                foreach (TileLayer layer in map.TileLayers)
                 {
                     found = false;
                     // A layer whose tileset name matches no regular tileset is treated as a world
                     // object layer.
-                    foreach (Tileset t in tilesets)
-                        if (t.Name.Equals(l.TilesetName))
+                    foreach (Tileset tileset in tilesets)
+                        if (tileset.Name.Equals(layer.TilesetName))
                         {
                             found = true;
                             break;
                         }
                     if(!found)
                     {
-                        WOTileLayer wotl = new WOTileLayer(DeRailGame.Instance, l);
-                        wotl.AddToObjectManager(GameState.Current.ObjectManager, WOT, ref totalLoadAmount, ref loadingProgress, ref loadingStatus);
-                        wotls.Add(wotl);
-                        tlayers.Add(l);
+                        WOTileLayer objectLayer = new WOTileLayer(DeRailGame.Instance, layer);
+                        objectLayer.AddToObjectManager(GameState.Current.ObjectManager, WOT, ref totalLoadAmount, ref loadingProgress, ref loadingStatus);
+                        objectLayers.Add(objectLayer);
+                        convertedLayers.Add(layer);
                     }
                     loadingProgress++;
                 }
                 // Removed after the loop, because removing from TileLayers while enumerating it
                 // would throw.
-                foreach (TileLayer l in tlayers)
-                    map.TileLayers.Remove(l);
-                tlayers.Clear();
+                foreach (TileLayer layer in convertedLayers)
+                    map.TileLayers.Remove(layer);
+                convertedLayers.Clear();
 
             }
             // Catch if there is an error.
@@ -82,46 +82,46 @@ namespace DALVEVIK
 
             // Only world objects that still collide on all four sides are candidates for inner
             // edge trimming.
-            List<DeRailObject> l1 = GameState.Current.ObjectManager.Objects.Where(o => o is WorldObject && o.collisionTypes.Contains(CollisionTypes.Bottom) && o.collisionTypes.Contains(CollisionTypes.Top) && o.collisionTypes.Contains(CollisionTypes.Right) && o.collisionTypes.Contains(CollisionTypes.Left)).ToList();
-            totalLoadAmount += l1.Count;
-            foreach (DeRailObject current in l1)
+            List<DeRailObject> solidObjects = GameState.Current.ObjectManager.Objects.Where(o => o is WorldObject && o.collisionTypes.Contains(CollisionTypes.Bottom) && o.collisionTypes.Contains(CollisionTypes.Top) && o.collisionTypes.Contains(CollisionTypes.Right) && o.collisionTypes.Contains(CollisionTypes.Left)).ToList();
+            totalLoadAmount += solidObjects.Count;
+            foreach (DeRailObject current in solidObjects)
             {
                 // Neighbours are objects on the same row within one width, or the same column
                 // within one height; with 32-wide tiles, X 64 and 96 on one row are neighbours.
-                List<DeRailObject> l2 = l1.Where(w => Math.Abs(w.Position.X - current.Position.X) <= w.BoundingRectangle.Width && w.Position.Y == current.Position.Y || Math.Abs(w.Position.Y - current.Position.Y) <= w.BoundingRectangle.Height && w.Position.X == current.Position.X).ToList();
-                totalLoadAmount += l2.Count;
-                for(int i = 0; i < l2.Count; i++)
+                List<DeRailObject> neighbours = solidObjects.Where(w => Math.Abs(w.Position.X - current.Position.X) <= w.BoundingRectangle.Width && w.Position.Y == current.Position.Y || Math.Abs(w.Position.Y - current.Position.Y) <= w.BoundingRectangle.Height && w.Position.X == current.Position.X).ToList();
+                totalLoadAmount += neighbours.Count;
+                for(int i = 0; i < neighbours.Count; i++)
                 {
                     loadingProgress++;
-                    if (l2[i] != current && l2[i] is WorldObject)
+                    if (neighbours[i] != current && neighbours[i] is WorldObject)
                     {
                         // X is compared first, so a neighbour offset on both axes only clears a
                         // horizontal side.
-                        if (l2[i].Position.X > current.Position.X)
+                        if (neighbours[i].Position.X > current.Position.X)
                         {
                             current.collisionTypes.Remove(CollisionTypes.Right);
                         }
-                        else if (l2[i].Position.X < current.Position.X)
+                        else if (neighbours[i].Position.X < current.Position.X)
                         {
                             current.collisionTypes.Remove(CollisionTypes.Left);
                         }
-                        else if (l2[i].Position.Y > current.Position.Y)
+                        else if (neighbours[i].Position.Y > current.Position.Y)
                         {
                             current.collisionTypes.Remove(CollisionTypes.Bottom);
                         }
-                        else if (l2[i].Position.Y < current.Position.Y)
+                        else if (neighbours[i].Position.Y < current.Position.Y)
                         {
                             current.collisionTypes.Remove(CollisionTypes.Top);
                         }
                     }
                 }
-                l2.Clear();
-                l2 = null;
+                neighbours.Clear();
+                neighbours = null;
                 loadingProgress++;
             }
-            l1.Clear();
-            l1 = null;
-            return wotls;
+            solidObjects.Clear();
+            solidObjects = null;
+            return objectLayers;
     }
 
         /// <summary>
@@ -138,10 +138,10 @@ namespace DALVEVIK
             try
             {
                 // Loop for each Tilelayer we have.
-                foreach (WOTileLayer tl in WOTLs)
+                foreach (WOTileLayer layer in WOTLs)
                 {
                     // Add the tilelayer's objects to the object manager.
-                    tl.AddToObjectManager(GameState.Current.ObjectManager, WOT, ref totalLoadAmount, ref loadingProgress, ref loadingStatus);
+                    layer.AddToObjectManager(GameState.Current.ObjectManager, WOT, ref totalLoadAmount, ref loadingProgress, ref loadingStatus);
                 }
             }
             // Catch if there is an error.
