@@ -27,8 +27,8 @@ namespace DALVEVIK
         {
             this.Tilesetname = TileLayer.TilesetName;
             this.Grid = TileLayer.Grid;
-            foreach (Tilesets.Tile t in TileLayer.Tiles)
-                this.Objects.Add(new WOTile(t.Position, t.TileID));
+            foreach (Tilesets.Tile tile in TileLayer.Tiles)
+                this.Objects.Add(new WOTile(tile.Position, tile.TileID));
         }
 
         /// <summary>
@@ -48,22 +48,22 @@ namespace DALVEVIK
 
             totalLoadAmount += Objects.Count;
 
-            foreach (WOTile o in Objects)
+            foreach (WOTile tile in Objects)
             {
                 WOSerializable wos = null;
                 // Contains, not equality: a definition may list several tile IDs. If several
                 // definitions contain the ID, the last one wins.
                 foreach (WOSerializable ws in TileSet.Objects)
-                    if (ws.ID.Contains(o.ID))
+                    if (ws.ID.Contains(tile.ID))
                         wos = ws;
 
                 if (wos != null)
                 {
                     WorldObject obj;
                     if (wos.SpriteID == -1)
-                        obj = new WorldObject(o.Position);
+                        obj = new WorldObject(tile.Position);
                     else
-                        obj = new WorldObject(Sprites.SpriteManager.Instance.GetSprite(wos.SpriteID), wos.Animation, o.Position);
+                        obj = new WorldObject(Sprites.SpriteManager.Instance.GetSprite(wos.SpriteID), wos.Animation, tile.Position);
 
                     obj.BoundingRectangle = wos.BoundingRectangle;
                     // GetRange copies the list, so changes to one object's collision types do not
@@ -80,9 +80,9 @@ namespace DALVEVIK
                     // empty string means no settings.
                     if (wos.Settings != "" && !Settings.EnemySettings.Contains(wos.Settings))
                     {
-                        Settings.EnemySettings es = (Settings.EnemySettings)DeRail_2D.Utils.Settings.ObjectAnalyzer.FillObjectWithSettings(typeof(Settings.EnemySettings), wos.Settings);
-                        if (es != null)
-                            Settings.EnemySettings.Add(wos.Settings, es);
+                        Settings.EnemySettings enemySettings = (Settings.EnemySettings)DeRail_2D.Utils.Settings.ObjectAnalyzer.FillObjectWithSettings(typeof(Settings.EnemySettings), wos.Settings);
+                        if (enemySettings != null)
+                            Settings.EnemySettings.Add(wos.Settings, enemySettings);
                     }
 
                     if (obj.woType == WOType.WO_ENEMYKILLER)
@@ -95,37 +95,37 @@ namespace DALVEVIK
                     {
                         // The spawn point is looked up by tile ID, so a second tile with the same
                         // ID does not create a second spawn point.
-                        if (StageElements.SpawnPoint.Get(o.ID) == null)
-                            new StageElements.EnemySpawnPoint(o.ID, o.Position, wos.SpriteName, wos.Animation, wos.BoundingRectangle, Settings.EnemySettings.Get(wos.Settings), wos.Value);
+                        if (StageElements.SpawnPoint.Get(tile.ID) == null)
+                            new StageElements.EnemySpawnPoint(tile.ID, tile.Position, wos.SpriteName, wos.Animation, wos.BoundingRectangle, Settings.EnemySettings.Get(wos.Settings), wos.Value);
                     }
                     else if (obj.woType == WOType.WO_HUGCANNON)
                     {
-                        if (StageElements.SpawnPoint.Get(o.ID) == null)
-                            new StageElements.HugCannonSpawnPoint(o.ID, o.Position, wos.SpriteName, wos.Animation, wos.BoundingRectangle, Settings.EnemySettings.Get(wos.Settings), wos.Value);
+                        if (StageElements.SpawnPoint.Get(tile.ID) == null)
+                            new StageElements.HugCannonSpawnPoint(tile.ID, tile.Position, wos.SpriteName, wos.Animation, wos.BoundingRectangle, Settings.EnemySettings.Get(wos.Settings), wos.Value);
                     }
                     else if (obj.woType == WOType.WO_POWERUP)
                     {
                         // One power-up block per tile ID; the ID also serves as the block's name
                         // string.
-                        if (StageElements.AutomaticGravityGunBlock.Get(o.ID) == null)
+                        if (StageElements.AutomaticGravityGunBlock.Get(tile.ID) == null)
                         {
-                            objectManager.RegisterObject(new StageElements.AutomaticGravityGunBlock(o.Position, Sprites.SpriteManager.Instance.GetSprite("pickup"), o.ID, o.ID.ToString()));
+                            objectManager.RegisterObject(new StageElements.AutomaticGravityGunBlock(tile.Position, Sprites.SpriteManager.Instance.GetSprite("pickup"), tile.ID, tile.ID.ToString()));
                         }
                     }
                     else if (obj.woType == WOType.WO_ANIMATED)
                     {
-                        Sprites.Objects.AnimatedObject ao = new Sprites.Objects.AnimatedObject(obj.Position, Sprites.SpriteManager.Instance.GetSprite(wos.SpriteName), wos.Animation);
-                        objectManager.RegisterObject(ao);
-                        DeRail_2D.Components.GameStates.GameState.Current.GetDrawManager("BasicDrawManager").Subscribe(ao);
+                        Sprites.Objects.AnimatedObject animated = new Sprites.Objects.AnimatedObject(obj.Position, Sprites.SpriteManager.Instance.GetSprite(wos.SpriteName), wos.Animation);
+                        objectManager.RegisterObject(animated);
+                        DeRail_2D.Components.GameStates.GameState.Current.GetDrawManager("BasicDrawManager").Subscribe(animated);
 
                         // Values are read as rotation point X, rotation point Y and rotation, and
                         // are used only when all three are present.
                         if (wos.Value.Count >= 3)
                         {
-                            ao.rotationPoint = new Vector2(wos.Value[0], wos.Value[1]);
-                            ao.rotation = wos.Value[2];
+                            animated.rotationPoint = new Vector2(wos.Value[0], wos.Value[1]);
+                            animated.rotation = wos.Value[2];
                         }
-                        ao.seed = 0;
+                        animated.seed = 0;
                     }
                     else if (obj.woType == WOType.WO_BREAKABLE)
                         objectManager.RegisterObject(new StageElements.BreakableBlock(obj.Position, Sprites.SpriteManager.Instance.GetSprite(wos.SpriteName)));
