@@ -65,15 +65,15 @@ namespace DALVEVIK
         /// </summary>
         public WOTileset()
         {
-            WOSerializable c1 = new WOSerializable();
-            c1.Physics.Add(PhysicsTypes.PHYSICS_STATIC);
-            c1.Collisions.Add(StaticCollisionTypes.CT_WORLD);
-            c1.Collisions.Add(StaticCollisionTypes.CT_DOWN);
-            c1.ObjectType = WOType.WO_BLOCK;
-            this.Objects.Add(c1);
-            // c1 is a reference, so setting it after adding to the list still changes the stored
+            WOSerializable worldBlock = new WOSerializable();
+            worldBlock.Physics.Add(PhysicsTypes.PHYSICS_STATIC);
+            worldBlock.Collisions.Add(StaticCollisionTypes.CT_WORLD);
+            worldBlock.Collisions.Add(StaticCollisionTypes.CT_DOWN);
+            worldBlock.ObjectType = WOType.WO_BLOCK;
+            this.Objects.Add(worldBlock);
+            // worldBlock is a reference, so setting it after adding to the list still changes the stored
             // entry.
-            c1.ID[0] = 0;
+            worldBlock.ID[0] = 0;
         }
     }
 
