@@ -53,8 +53,8 @@ namespace DALVEVIK.ParticleSystems
         /// </summary>
         public static void Clear()
         {
-            foreach (ParticleInstance pi in Instances)
-                pi.TimeLeft = 0f;
+            foreach (ParticleInstance instance in Instances)
+                instance.TimeLeft = 0f;
             Instances.Clear();
             NextInstance = 0;
         }

@@ -62,9 +62,9 @@ namespace DALVEVIK.ParticleSystems
         /// </summary>
         public static void Clear()
         {
-            foreach (ParticleInstance pI in Instances)
+            foreach (ParticleInstance instance in Instances)
             {
-                pI.TimeLeft = 0;
+                instance.TimeLeft = 0;
             }
 
             CatBlood.Instances.Clear();

@@ -43,8 +43,8 @@ namespace DALVEVIK.ParticleSystems
 
         public static void Clear()
         {
-            foreach (ParticleInstance i in Instances)
-                i.TimeLeft = 0;
+            foreach (ParticleInstance instance in Instances)
+                instance.TimeLeft = 0;
             // Empties the pool, so AddInstance adds nothing until a new MegaShockwave refills it.
             Instances.Clear();
             NextInstance = 0;
