@@ -50,12 +50,12 @@ namespace DALVEVIK
             {
                 // Loading writes straight into a fresh play session, so the saved combo, points
                 // and level become the active session state.
-                PlaySession p = PlaySession.NewSession();
+                PlaySession session = PlaySession.NewSession();
                 // Field order must match Save exactly: best combo, total points, current level,
                 // then the high-score count and entries.
-                p.BestCombo = r.ReadInt32();
-                p.TotalPoints = r.ReadInt32();
-                p.CurrentLevel = r.ReadInt32();
+                session.BestCombo = r.ReadInt32();
+                session.TotalPoints = r.ReadInt32();
+                session.CurrentLevel = r.ReadInt32();
 
                 // The count comes from the stream; a corrupt or short stream throws here or in the
                 // entry reader, and Load swallows that.

@@ -139,14 +139,14 @@ namespace DALVEVIK.StageElements
 
         public bool Break()
         {
-            bool val = false;
+            bool removed = false;
             this.CollisionEnabled = false;
             collisionTypes.Clear();
             if (sapindex >= 0)
             {
                 CollitionDetSAP.removeBlock(sapindex);
                 sapindex = -1;
-                val = true;
+                removed = true;
             }
             Animation = "Break";
             Anim = this.Sprite.GetAnimation(Animation);
@@ -154,7 +154,7 @@ namespace DALVEVIK.StageElements
             // when CurrentFrame reaches NumFrames - seed.
             seed = (byte)(Anim.NumFrames - Anim.CurrentFrame);
             lastframe = Anim.CurrentFrame;
-            return val;
+            return removed;
         }
 
         /// <summary>

@@ -114,17 +114,17 @@ namespace DALVEVIK.StageElements
             {
                 return;
             }
-            DALVEVIK.Enemies.EnemyBase enemy2 = DALVEVIK.Enemies.EnemyBase.NewEnemy(myenemy.Position, SpriteManager.Instance.GetSprite("Sprite"), EnemyAnimation, EnemyBounds, DALVEVIK.Settings.EnemySettings.Get(@"Content/Params/hug.txt"), GameState.Current.ObjectManager);
+            DALVEVIK.Enemies.EnemyBase launchedEnemy = DALVEVIK.Enemies.EnemyBase.NewEnemy(myenemy.Position, SpriteManager.Instance.GetSprite("Sprite"), EnemyAnimation, EnemyBounds, DALVEVIK.Settings.EnemySettings.Get(@"Content/Params/hug.txt"), GameState.Current.ObjectManager);
 
             // Make the new enemy go
             if (SoundManager.NumberPlaying("Hug_Canon") < 2)
                 SoundManager.PlayCue("Hug_Canon", this);
-            enemy2.Velocity = OutForce;
+            launchedEnemy.Velocity = OutForce;
             if (flipped)
             {
                 // OutForce is given for a right-facing cannon, so it is mirrored when the cannon
                 // faces left.
-                enemy2.Velocity.X *= -1;
+                launchedEnemy.Velocity.X *= -1;
             }
         }
     }
