@@ -66,25 +66,25 @@ namespace DALVEVIK.Session
         /// </summary>
         protected void NameResult(System.IAsyncResult res)
         {
-            string s = Guide.EndShowKeyboardInput(res);
-            if (s == null)
-                s = "";
+            string name = Guide.EndShowKeyboardInput(res);
+            if (name == null)
+                name = "";
 
-            else if (s.Length > 5)
-                s = s.Substring(0, 5);
-            SaveGame.SaveGame.Current.AddScore(RemoveInvalid(s, FontProvider.Get("D3Globalism_15")), this);
+            else if (name.Length > 5)
+                name = name.Substring(0, 5);
+            SaveGame.SaveGame.Current.AddScore(RemoveInvalid(name, FontProvider.Get("D3Globalism_15")), this);
             Saving = false;
         }
 
-        public static string RemoveInvalid(string s, SpriteFont font)
+        public static string RemoveInvalid(string text, SpriteFont font)
         {
-            if (s == null)
+            if (text == null)
                 return "";
-            string s2 = "";
-            for (int i = 0; i < s.Length; i++)
-                if (font.Characters.Contains(s[i]))
-                    s2 += s[i];
-            return s2;
+            string validText = "";
+            for (int i = 0; i < text.Length; i++)
+                if (font.Characters.Contains(text[i]))
+                    validText += text[i];
+            return validText;
         }
 
         /// <summary>
