@@ -140,7 +140,7 @@ namespace DALVEVIK.StageElements
         /// <summary>
         /// Defaults to 0, so a new box collides on no side until Collidable is set.
         /// </summary>
-        private byte collidableSides = 0;
+        private byte collidableSides = CollidableSides.None;
 
         public Vector2 Center
         {
