@@ -170,7 +170,7 @@ namespace DALVEVIK.GameStates
             AddUpdateManager(new BasicUpdateManager( game));
             AddDrawManager(new BasicDrawManager(game));
 
-            LevelProgress progress = new LevelProgress(index);
+            new LevelProgress(index);
         }
 
         /// <summary>
