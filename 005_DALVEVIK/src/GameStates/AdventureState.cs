@@ -404,11 +404,11 @@ namespace DALVEVIK.GameStates
                     // 96, 128 and 160.
                     if (layer.Tiles[0].TileID == 8)
                     {
-                        Vector2 a = new Vector2(layer.Tiles[0].Position.X, Math.Min(layer.Tiles[0].Position.Y, layer.Tiles[1].Position.Y));
-                        Vector2 b = new Vector2(a.X, Math.Max(layer.Tiles[0].Position.Y, layer.Tiles[1].Position.Y));
-                        for (float y = a.Y; y <= b.Y; y += 32f)
+                        Vector2 ladderTop = new Vector2(layer.Tiles[0].Position.X, Math.Min(layer.Tiles[0].Position.Y, layer.Tiles[1].Position.Y));
+                        Vector2 ladderBottom = new Vector2(ladderTop.X, Math.Max(layer.Tiles[0].Position.Y, layer.Tiles[1].Position.Y));
+                        for (float y = ladderTop.Y; y <= ladderBottom.Y; y += 32f)
                         {
-                            Vector2 lpos = new Vector2(a.X, y);
+                            Vector2 lpos = new Vector2(ladderTop.X, y);
                             GameState.Current.ObjectManager.RegisterObject(new ClimbableBlock(lpos));
                         }
                     }

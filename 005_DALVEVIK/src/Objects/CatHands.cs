@@ -158,9 +158,9 @@ namespace DALVEVIK.Objects
 
         public Vector2 getDirection()
         {
-            Vector2 v = (Position - Cat.Current.Position);
-            v.Normalize();
-            return v;
+            Vector2 direction = (Position - Cat.Current.Position);
+            direction.Normalize();
+            return direction;
         }
 
         public override void Draw(float deltaTime)

@@ -74,30 +74,30 @@ namespace DALVEVIK.Pacing
         {
             if (GameState.Current is IHasBGColor)
             {
-                Color c = (GameState.Current as IHasBGColor).BGColor;
+                Color bgColor = (GameState.Current as IHasBGColor).BGColor;
 
                 switch (Function)
                 {
                     case BGColorFunction.Add:
                         // Channels are bytes, so sums and differences wrap modulo 256, e.g. 200 +
                         // 100 gives 44 and 10 - 20 gives 246.
-                        c.R += Color.R;
-                        c.G += Color.G;
-                        c.B += Color.B;
-                        c.A += Color.A;
+                        bgColor.R += Color.R;
+                        bgColor.G += Color.G;
+                        bgColor.B += Color.B;
+                        bgColor.A += Color.A;
                         break;
                     case BGColorFunction.Set: 
-                        c = Color;
+                        bgColor = Color;
                         break;
                     case BGColorFunction.Subtract:
-                        c.R -= Color.R;
-                        c.G -= Color.G;
-                        c.B -= Color.B;
-                        c.A -= Color.A;
+                        bgColor.R -= Color.R;
+                        bgColor.G -= Color.G;
+                        bgColor.B -= Color.B;
+                        bgColor.A -= Color.A;
                         break;
                 }
 
-                (GameState.Current as IHasBGColor).BGColor = c;
+                (GameState.Current as IHasBGColor).BGColor = bgColor;
             }
         }
     }

@@ -56,11 +56,11 @@ namespace DALVEVIK.Settings
         /// <summary>
         /// Expects "r,g,b" as integers; fewer parts throw.
         /// </summary>
-        public static Color ParseColor(string c)
+        public static Color ParseColor(string text)
         {
             int r = 1, g = 1, b = 1;
 
-            string[] pars = c.Split(new char[1] { ',' });
+            string[] pars = text.Split(new char[1] { ',' });
             r = int.Parse(pars[0]);
             g = int.Parse(pars[1]);
             b = int.Parse(pars[2]);
